@@ -1,6 +1,7 @@
 using System;
 using AndroidX.Core.App;
 using Xamarin.Forms;
+using MelleNix.Droid;
 
 namespace MelleNix
 {

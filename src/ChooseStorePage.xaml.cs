@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
-using Syncfusion.XForms.RangeSlider;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

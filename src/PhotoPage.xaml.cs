@@ -324,9 +324,9 @@ namespace MelleNix
             String url;
             url = CoreAppData.LANRINIABaseURL + "Store/" + Application.Current.Properties["clubnumber"].ToString() + "/LeaseSchedule/Picture";
 
-            // Home-services builds use the Club/ServiceSchedule route, and every other program
+            // The ElroTo program (club-based) uses the Club/ServiceSchedule route, and every other program
             // uses Store/LeaseSchedule.
-            if(CoreAppData.appCurrentProgram == AppProgramTypes.HOMESERVICES)
+            if(CoreAppData.appCurrentProgram == CoreAppData.appProgramType.ElroTo)
             {
                 url = CoreAppData.LANRINIABaseURL + "Club/" + Application.Current.Properties["clubnumber"].ToString() + "/ServiceSchedule/Picture";
             }

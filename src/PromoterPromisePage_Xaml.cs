@@ -10,6 +10,7 @@ using Xamarin.Forms.Xaml;
 using Plugin.Media;
 using Plugin.Messaging;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
+using Application = Xamarin.Forms.Application;
 
 namespace MelleNix
 {

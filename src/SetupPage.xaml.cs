@@ -7,16 +7,12 @@ using Newtonsoft.Json.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using MelleNix.Controls;
-using Plugin.CurrentActivity;
 using Plugin.Geolocator;
 using Plugin.Geolocator.Abstractions;
-using Plugin.NFC;
 using Plugin.Media;
 using Plugin.Messaging;
-using ZXing.Net.Mobile.Forms;
 using MelleNix;
 using SkiaSharp;
-using SkiaSharp.Views.Forms;
 using CustomSliderDemo;
 using Xamarin.Forms.Xaml;
 
@@ -329,7 +325,7 @@ namespace MelleNix
 
         async void SetupCallMHR(object sender, System.EventArgs args)
         {
-            MainPage.main.OnCallMHRSupportTapped(sender, args);
+            MainPage.main.OnCallRENVOLORSupportTapped(sender, args);
         }
 
         void NameAndCompanyChanged(object sender, System.EventArgs args)
@@ -452,7 +448,7 @@ namespace MelleNix
                     SetupBack1ButtonC.IsVisible = true;
                 }
             }
-            if (MainPage.main.remoteData.useMHRAuthentification)
+            if (MainPage.main.remoteData.useRENVOLORAuthentification)
             {
                 String serverURL = "https://shop.example/geoapplogin.php";
                 String parameters = "user=" + MainPage.main.userid + "&loginusername=" + UsernameField.Text + "&loginpassword=" + PasswordField.Text + "&appversion=" + MainPage.main.appVersion + "&platform=" + Device.RuntimePlatform;

@@ -17,7 +17,7 @@ namespace MelleNix
         public async Task<string> GetClubProductsResponse(object sender, EventArgs e, string clubNumber)
         {
 
-            // "Store/" is the default and the Jalvavia path. Pelvevex uses "Club/". Example: store
+            // "Store/" is the default and the Jalvavia path. ElroTo uses "Club/". Example: store
             // 512 → LANRINIABaseURL + "Store/512/Product".
             string API_Url = CoreAppData.LANRINIABaseURL + "Store/";
 
@@ -25,7 +25,7 @@ namespace MelleNix
             {
                 API_Url = CoreAppData.LANRINIABaseURL + "Store/";
             }
-            else if (CoreAppData.appCurrentProgram == CoreAppData.appProgramType.Pelvevex)
+            else if (CoreAppData.appCurrentProgram == CoreAppData.appProgramType.ElroTo)
             {
                 API_Url = CoreAppData.LANRINIABaseURL + "Club/";
             }
@@ -38,10 +38,10 @@ namespace MelleNix
         public async Task<string> GetServerResponse(object sender, EventArgs e, string clubNumber)
         {
 
-            // The Pelvevex and default programs send "store=". Jalvavia sends "club=".
+            // The ElroTo and default programs send "store=". Jalvavia sends "club=".
             var requestContent = "store=" + clubNumber + "&token=" + MainPage.main.apiToken + "&loginusername=" + Application.Current.Properties["loginusername"].ToString();
 
-            if (CoreAppData.appCurrentProgram == CoreAppData.appProgramType.Pelvevex)
+            if (CoreAppData.appCurrentProgram == CoreAppData.appProgramType.ElroTo)
             {
                 requestContent = "store=" + clubNumber + "&token=" + MainPage.main.apiToken + "&loginusername=" + Application.Current.Properties["loginusername"].ToString();
             }

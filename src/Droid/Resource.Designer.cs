@@ -9,5 +9,29 @@ namespace MelleNix.Droid {
 		static Resource() {
 			global::Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+		
+		public partial class Drawable {
+			
+			// aapt resource id: 0x7F080000
+			public const int icon = 2131230720;
+			
+			static Drawable() {
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable() {
+			}
+		}
+		
+		public partial class Style {
+			
+			static Style() {
+				Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Style() {
+			}
+		}
 	}
 }
+#pragma warning restore 1591

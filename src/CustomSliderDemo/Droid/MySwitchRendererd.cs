@@ -9,6 +9,7 @@ using Switch = Android.Widget.Switch;
 
 #endregion
 
+[assembly: ExportRenderer(typeof(CustomSliderDemo.CustomSwitch), typeof(CustomSliderDemo.Droid.MySwitchRendererd))]
 namespace CustomSliderDemo.Droid
 {
     /// <summary>
