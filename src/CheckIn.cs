@@ -150,10 +150,10 @@ namespace MelleNix
 						System.Console.WriteLine("Submitting check-in");
 						if (await SubmitCheckIn(sender, null))
 						{
-							// After a check-in by location, only the flag is set here. IsCheckedIn
-							// also compares it with "lastCheckInDay", which only
-							// StoreSelectionDidComplete writes.
+							// The day is stored with the flag, as StoreSelectionDidComplete does, so
+							// IsCheckedIn finds the check-in today.
 							Application.Current.Properties["isCheckedIn" + MainPage.main.currentUserIndex.ToString()] = "1";
+							Application.Current.Properties["lastCheckInDay" + MainPage.main.currentUserIndex.ToString()] = DateTime.Now.DayOfYear.ToString();
 							Application.Current.SavePropertiesAsync();
 							MainPage.main.SetCheckInButtonState(MainPage.checkInButtonState.CheckedIn);
 						}

@@ -136,6 +136,8 @@ namespace MelleNix
 
         async void AddClubStates()
         {
+            // Both the log-in and the name step add the states, so the list is emptied first.
+            LeadsProductListView.Children.Clear();
             int count = 0;
             foreach (String state in statesArray)
             {
