@@ -187,6 +187,12 @@ namespace MelleNix.Server
 
         void MapRoutes(WebApplication app)
         {
+            app.Use(async (context, next) =>
+            {
+                if (Down) context.Abort();
+                else await next();
+            });
+
             app.MapPost("/geoapplogin.php", async (HttpRequest request) =>
             {
                 IFormCollection form = await request.ReadFormAsync();

@@ -1,0 +1,102 @@
+using Xunit;
+
+namespace MelleNix.Tests
+{
+    public class SetupTests : AppTest
+    {
+        void StartSetup()
+        {
+            Start();
+            Assert.True(Phone.WaitForText("[button] I don't have a login"));
+        }
+
+        void LogIn(string password)
+        {
+            Phone.Type("UsernameField", Login);
+            Phone.Type("PasswordField", password);
+            Phone.Tap("Log in");
+        }
+
+        [Fact]
+        public void SetupLogsInTakesNameAndStoreAndCloses()
+        {
+            StartSetup();
+            LogIn(Password);
+            Assert.True(Phone.WaitForText("Log in complete"));
+            Phone.Tap("Continue");
+            Assert.Contains("[button SetupNext1Button] Next (disabled)", Phone.Screen());
+            Phone.Type("NameField", "Pat Rivera");
+            Assert.Contains("(disabled)", Phone.Screen());
+            Phone.Type("CompanyField", "Lone Star Baths");
+            Phone.Tap("Next");
+            Assert.Single(Phone.Screen().Split('\n'), line => line.EndsWith("] TX"));
+            Phone.Tap("TX");
+            Phone.Tap("Austin, TX #4720");
+            Assert.True(Phone.WaitForText("label SelectedClubLabel: Austin, TX #4720"));
+            Phone.Tap("Yes");
+            Assert.True(Phone.WaitFor(() => MainPage.main.currentInnerPageType == MainPage.PageType.None, 6));
+            Assert.Equal("4720", Property("clubnumber"));
+            Assert.Equal("TX", Property("clubstate"));
+            Assert.Equal("Austin, TX #4720", Property("clubname"));
+            Assert.Equal("true", Property("SetupComplete"));
+            Assert.Equal("Pat Rivera", Property("username0"));
+            Assert.Equal(Password, Property("loginpassword0"));
+        }
+
+        [Fact]
+        public void SetupRefusesAWrongPasswordAndSaysWhenTheServerIsDown()
+        {
+            StartSetup();
+            LogIn("wrong");
+            Assert.True(Phone.WaitForText("Log in username or password not found."));
+            Phone.Tap("Back");
+
+            SetRemote("useLANRINIAAuthentification", false);
+            SetRemote("useRENVOLORAuthentification", true);
+            Phone.Sleep();
+            StartSetup();
+            Backend.Down = true;
+            LogIn(Password);
+            Assert.True(Phone.WaitForText("(Could not reach server 8B)"));
+            Backend.Down = false;
+            Phone.Tap("Retry");
+            Assert.True(Phone.WaitForText("Log in complete"));
+            Assert.Equal(Login, Property("loginusername0"));
+        }
+
+        [Fact]
+        public void SetupWithoutALoginDemoModeAndCancel()
+        {
+            Start();
+            Assert.True(Phone.WaitForText("[button] I don't have a login"));
+            Phone.Tap("I don't have a login");
+            Phone.Tap("Continue without a login");
+            Assert.True(Phone.WaitFor(() => MainPage.main.currentInnerPageType == MainPage.PageType.None, 6));
+            Assert.Equal("1234", Property("clubnumber"));
+            Assert.Equal("true", Property("SetupComplete"));
+
+            Properties.Remove("SetupComplete");
+            Phone.Sleep();
+            StartSetup();
+            LogIn(Password);
+            Assert.True(Phone.WaitForText("Log in complete"));
+            Phone.Tap("Continue");
+            Phone.Type("NameField", "Pat");
+            Phone.Type("CompanyField", "Lone Star");
+            Phone.Tap("Next");
+            Phone.Tap("Demo mode");
+            Phone.Tap("Start demo");
+            Assert.Equal("true", Property("DemoMode"));
+            Assert.True(MainPage.main.demoMode);
+            Assert.Equal(MainPage.PageType.None, MainPage.main.currentInnerPageType);
+
+            Properties.Remove("SetupComplete");
+            Phone.Sleep();
+            Start();
+            Assert.True(Phone.WaitForText("[button] I don't have a login"));
+            Phone.Tap("Cancel");
+            Assert.Equal(MainPage.PageType.None, MainPage.main.currentInnerPageType);
+            Assert.Equal("true", Property("SetupComplete"));
+        }
+    }
+}
