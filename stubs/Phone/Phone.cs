@@ -27,6 +27,7 @@ namespace MelleNix.Phone
             SynchronizationContext.SetSynchronizationContext(Loop);
             services = new PlatformServices(Loop);
             Device.PlatformServices = services;
+            Device.Info = new PhoneDeviceInfo();
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             DependencyService.RegisterSingleton<IDeserializer>(new PropertiesFile());
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>

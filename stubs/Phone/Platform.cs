@@ -162,3 +162,17 @@ namespace MelleNix.Phone
         public Task<Theme> GetOperatingSystemTheme() => Task.FromResult(CurrentTheme);
     }
 }
+
+namespace MelleNix.Phone
+{
+    /// <summary>
+    /// The stand-in display for Xamarin.Forms (ListView measures rows against it).
+    /// </summary>
+    class PhoneDeviceInfo : Xamarin.Forms.Internals.DeviceInfo
+    {
+        static readonly Xamarin.Essentials.DisplayInfo Display = Xamarin.Essentials.DeviceDisplay.MainDisplayInfo;
+        public override Xamarin.Forms.Size PixelScreenSize => new Xamarin.Forms.Size(Display.Width, Display.Height);
+        public override Xamarin.Forms.Size ScaledScreenSize => new Xamarin.Forms.Size(Display.Width / Display.Density, Display.Height / Display.Density);
+        public override double ScalingFactor => Display.Density;
+    }
+}
