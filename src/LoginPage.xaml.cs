@@ -25,10 +25,6 @@ namespace MelleNix
             this.ParentStackLayout.HeightRequest = MainPage.screenHeight * 0.85;
             this.ParentStackLayout.WidthRequest = MainPage.screenWidth;
 
-            userListViewData = new UserListViewModel();
-            userListViewData.PropertyChanged += new PropertyChangedEventHandler(SwitchUserSelected);
-            this.BindingContext = userListViewData;
-
 
             System.Console.WriteLine("Width: " + Application.Current.MainPage.Width.ToString());
             if (Application.Current.MainPage.Width > MainPage.tabletWidth)
@@ -53,7 +49,9 @@ namespace MelleNix
             }
 
             string rememberPassword = "true";
-            if (Application.Current.Properties.ContainsKey("currentUserIndex"))
+            // A phone from before several users has only the User1* keys, so slot 0 is filled
+            // from them before the user list is read.
+            if (Application.Current.Properties.ContainsKey("loginusername" + MainPage.main.currentUserIndex.ToString()))
             {
                 System.Console.Write("MainPage.main.currentUserIndex:" + MainPage.main.currentUserIndex.ToString());
                 this.UsernameField.Text = Application.Current.Properties["loginusername" + MainPage.main.currentUserIndex.ToString()].ToString();
@@ -74,6 +72,10 @@ namespace MelleNix
                     Application.Current.SavePropertiesAsync();
                 }
             }
+
+            userListViewData = new UserListViewModel();
+            userListViewData.PropertyChanged += new PropertyChangedEventHandler(SwitchUserSelected);
+            this.BindingContext = userListViewData;
 
             if (MainPage.main.maxUserIndex > 0)
             {

@@ -50,6 +50,7 @@ namespace MelleNix.Server
         public int Port { get; private set; }
         /// <summary>While set, every connection is closed unanswered, as by a server that is down.</summary>
         public bool Down { get; set; }
+        public int TokenRequests;
         public List<Visit> Visits { get; } = new List<Visit>();
         /// <summary>Each request to a recording route: its path and form fields.</summary>
         public List<(string Path, IFormCollection Form)> Records { get; } = new List<(string, IFormCollection)>();
@@ -203,6 +204,7 @@ namespace MelleNix.Server
             app.MapPost("/api/Authenticate", async (HttpRequest request) =>
             {
                 IFormCollection form = await request.ReadFormAsync();
+                System.Threading.Interlocked.Increment(ref TokenRequests);
                 JToken account = Account(form["username"], form["password"]);
                 if (account == null) return Results.Unauthorized();
                 string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
