@@ -48,7 +48,7 @@ namespace MelleNix.Server
         public JObject RemoteSettings => (JObject)Data["remoteSettings"];
         public string DataFolder { get; }
         public int Port { get; private set; }
-        /// <summary>While set, every connection is closed unanswered, as by a server that is down.</summary>
+        /// <summary>While set, every request is answered 503 with no body, as by a server that is down.</summary>
         public bool Down { get; set; }
         public int TokenRequests;
         public List<Visit> Visits { get; } = new List<Visit>();
@@ -135,7 +135,6 @@ namespace MelleNix.Server
         {
             using (client)
             {
-                if (Down) return;
                 try
                 {
                     NetworkStream stream = client.GetStream();
@@ -190,7 +189,7 @@ namespace MelleNix.Server
         {
             app.Use(async (context, next) =>
             {
-                if (Down) context.Abort();
+                if (Down) context.Response.StatusCode = 503;
                 else await next();
             });
 
