@@ -143,6 +143,14 @@ namespace MelleNix
             LeadViewHolder.Content = view;
             LeadViewHolder.IsVisible = true;
             SetOverlay(true);
+            SetPageType(type);
+        }
+
+        /// <summary>
+        /// The open page, read by CheckIn (its type) and PhotoPage (its number).
+        /// </summary>
+        void SetPageType(PageType type)
+        {
             currentInnerPageType = type;
             isInInnerPage = (int)type;
         }
@@ -154,8 +162,7 @@ namespace MelleNix
             LeadViewHolder.Content = null;
             LeadViewHolder.IsVisible = false;
             SetOverlay(false);
-            currentInnerPageType = InnerPageContent.Content == null ? PageType.None : innerPageType;
-            isInInnerPage = (int)currentInnerPageType;
+            SetPageType(InnerPageContent.Content == null ? PageType.None : innerPageType);
             // The caller may still be closing (SetOverlay after this call), so the next page opens
             // after it.
             Device.BeginInvokeOnMainThread(OpenGoToPage);
@@ -167,8 +174,8 @@ namespace MelleNix
         {
             InnerPageContent.Content = view;
             InnerPageHolder.IsVisible = true;
-            innerPageType = currentInnerPageType = type;
-            isInInnerPage = (int)type;
+            innerPageType = type;
+            SetPageType(type);
         }
 
         public void CloseInnerPage(object sender, EventArgs e)
@@ -177,8 +184,8 @@ namespace MelleNix
                 return;
             InnerPageContent.Content = null;
             InnerPageHolder.IsVisible = false;
-            innerPageType = currentInnerPageType = PageType.None;
-            isInInnerPage = 0;
+            innerPageType = PageType.None;
+            SetPageType(PageType.None);
             Device.BeginInvokeOnMainThread(OpenGoToPage);
         }
 
@@ -186,16 +193,14 @@ namespace MelleNix
         {
             PDFPageHolder.Content = new PDFPage();
             PDFPageHolder.IsVisible = true;
-            currentInnerPageType = PageType.PDF;
-            isInInnerPage = (int)PageType.PDF;
+            SetPageType(PageType.PDF);
         }
 
         public void ClosePDFPage(object sender, EventArgs e)
         {
             PDFPageHolder.Content = null;
             PDFPageHolder.IsVisible = false;
-            currentInnerPageType = innerPageType;
-            isInInnerPage = (int)innerPageType;
+            SetPageType(innerPageType);
         }
 
         void OpenGoToPage()

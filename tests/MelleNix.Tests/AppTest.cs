@@ -99,6 +99,16 @@ namespace MelleNix.Tests
             return Phone;
         }
 
+        /// <summary>
+        /// Opens the page that goToPage names the way Settings does: set it, then close Settings.
+        /// </summary>
+        protected void OpenAfterSettings(int page)
+        {
+            MainPage.goToPage = page;
+            Phone.Tap("Settings");
+            Phone.Tap("Done");
+        }
+
         protected List<Visit> Visits(string type, string store) { lock (Backend.Visits) return Backend.Visits.Where(v => v.Type == type && v.Store == store).ToList(); }
 
         protected int Records(string path) { lock (Backend.Records) return Backend.Records.Count(r => r.Path == path); }

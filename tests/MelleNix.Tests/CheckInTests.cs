@@ -111,9 +111,7 @@ namespace MelleNix.Tests
             for (int i = 0; i < 60; i++)
                 Properties["User0geofencingLog" + i] = "line " + i;
             Properties["User0currentGeofencingLogID"] = "59";
-            MainPage.goToPage = 9;
-            Phone.Tap("Settings");
-            Phone.Tap("Done");
+            OpenAfterSettings(9);
             string log = Phone.Find<Xamarin.Forms.Label>("GeofencingLog").Text;
             Assert.True(log.IndexOf("line 59") < log.IndexOf("line 58"));
             Assert.Contains("line 9\n", log);

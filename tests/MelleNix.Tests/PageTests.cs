@@ -40,9 +40,7 @@ namespace MelleNix.Tests
         public void ProductsListSpecialistsAndOpenDetails()
         {
             StartLoggedIn();
-            MainPage.goToPage = 2;
-            Phone.Tap("Settings");
-            Phone.Tap("Done");
+            OpenAfterSettings(2);
             Assert.True(Phone.WaitForText("] Windows-S"));
             string screen = Phone.Screen();
             Assert.True(screen.IndexOf("Statewide Remodeling Inc (Baths)") < screen.IndexOf("Bath Liners-S"));
@@ -58,9 +56,7 @@ namespace MelleNix.Tests
             Assert.Equal(MainPage.PageType.None, MainPage.main.currentInnerPageType);
 
             Properties["clubnumber"] = "6188";
-            MainPage.goToPage = 2;
-            Phone.Tap("Settings");
-            Phone.Tap("Done");
+            OpenAfterSettings(2);
             Phone.Settle(1);
             Assert.Contains("The product offering for this store is not available.", Phone.Screen());
             Phone.Tap("backarrow.png");
@@ -96,9 +92,7 @@ namespace MelleNix.Tests
             SetRemote("requestTakePhoto", "Front");
             StartLoggedIn();
             int reports = Records("/geoappphotosubmitted.php");
-            MainPage.goToPage = 8;
-            Phone.Tap("Settings");
-            Phone.Tap("Done");
+            OpenAfterSettings(8);
             Assert.Contains("front of the home services display", Phone.Screen());
             Phone.Tap("Take Photo");
             Assert.True(Phone.WaitForText("label SubmitStatusLabel: Done"), Phone.Screen());
@@ -116,9 +110,7 @@ namespace MelleNix.Tests
         {
             SetRemote("requestTakePhoto", "Back");
             StartLoggedIn();
-            MainPage.goToPage = 8;
-            Phone.Tap("Settings");
-            Phone.Tap("Done");
+            OpenAfterSettings(8);
             Phone.Tap("Take Photo");
             Assert.True(Phone.WaitForText("No camera available."));
             Phone.Answer("OK");
@@ -126,9 +118,7 @@ namespace MelleNix.Tests
 
             CrossPermissions.Current.Answer = PermissionStatus.Denied;
             Properties["lastPhotoTakenDay"] = "0";
-            MainPage.goToPage = 8;
-            Phone.Tap("Settings");
-            Phone.Tap("Done");
+            OpenAfterSettings(8);
             Phone.Tap("Take Photo");
             Assert.True(Phone.WaitForText("doesn't have permission to access the camera"));
             Phone.Answer("OK");
@@ -136,9 +126,7 @@ namespace MelleNix.Tests
 
             SetRemote("requestTakePhoto", "Front");
             StartLoggedIn();
-            MainPage.goToPage = 8;
-            Phone.Tap("Settings");
-            Phone.Tap("Done");
+            OpenAfterSettings(8);
             Phone.Tap("Cancel");
             Assert.Equal("0", Property("lastPhotoTakenDay"));
             Assert.Equal(MainPage.PageType.None, MainPage.main.currentInnerPageType);
@@ -157,11 +145,11 @@ namespace MelleNix.Tests
             Assert.True(Phone.WaitForText("label SubmitStatusLabel: Done"));
             Assert.Equal("0:05am", Property("lastCheckInTime"));
 
-            Properties["clubnumber"] = "6188";
+            Properties["clubnumber"] = "4736";
             Phone.Settle(1.2);
             Phone.Tap("Correct check-in time");
             Phone.Tap("Submit");
-            Assert.True(Phone.WaitForText("No check-in today at store 6188"));
+            Assert.True(Phone.WaitForText("No check-in today at store 4736"));
             Phone.Answer("Okay");
 
             string mail = Path.Combine(DataFolder, "mail");
@@ -169,7 +157,7 @@ namespace MelleNix.Tests
             Phone.Tap("Submit");
             Assert.True(Phone.WaitForText("An error occurred while submitting"));
             Phone.Answer("Okay");
-            Assert.Contains("Correction for Club#6188", File.ReadAllText(Directory.GetFiles(mail).Single()));
+            Assert.Contains("Correction for Club#4736", File.ReadAllText(Directory.GetFiles(mail).Single()));
         }
 
         [Fact]
