@@ -136,11 +136,11 @@ namespace MelleNix
                     Application.Current.Properties["loginsavepassword" + userid.ToString()] = "";
                     Application.Current.Properties["username" + userid.ToString()] = "";
                     Application.Current.Properties["companyname" + userid.ToString()] = "";
-                    Application.Current.Properties["isCheckedIn" + userid.ToString()] = "";
+                    Application.Current.Properties["isCheckedIn" + userid.ToString()] = "0";
                     Application.Current.Properties["lastCheckInUpdateTime" + userid.ToString()] = "";
                     Application.Current.Properties["lastCheckOutTime" + userid.ToString()] = "";
                     Application.Current.Properties["lastCheckOutReason" + userid.ToString()] = "";
-                    Application.Current.Properties["lastCheckInDay" + userid.ToString()] = "";
+                    Application.Current.Properties["lastCheckInDay" + userid.ToString()] = "0";
                     Application.Current.Properties["lastCheckOutDay" + userid.ToString()] = "";
                     Application.Current.Properties["lastCheckOutWarning" + userid.ToString()] = "";
                     Application.Current.SavePropertiesAsync();
@@ -221,6 +221,7 @@ namespace MelleNix
             System.Console.WriteLine("newUserIndex:" + newUserIndex.ToString());
             MainPage.main.maxUserIndex = newUserIndex;
             MainPage.main.currentUserIndex = newUserIndex;
+            Application.Current.Properties["currentUserIndex"] = newUserIndex.ToString();
             Application.Current.Properties["maxUserIndex"] = newUserIndex.ToString();
             Application.Current.Properties["loginusername" + newUserIndex.ToString()] = this.AddUserUsernameField.Text;
             Application.Current.Properties["username" + newUserIndex.ToString()] = "";

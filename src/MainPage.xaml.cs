@@ -77,9 +77,14 @@ namespace MelleNix
                 isSettingUp = true;
                 OpenLeadView(new SetupPage(), PageType.Setup);
             }
-            else
+            else if (Application.Current.Properties.ContainsKey("loginusername0") || Application.Current.Properties.ContainsKey("User1SavePassword"))
             {
                 OpenLeadView(new LoginPage(), PageType.Login);
+            }
+            else
+            {
+                // A setup without a login: nothing to log in with, so the main page stays open.
+                LoginDidComplete();
             }
         }
 

@@ -583,8 +583,9 @@ namespace MelleNix
             isTransitioning = true;
             await SetupScreen3.FadeTo(0, 250, Easing.Linear);
             SetupScreen3.IsVisible = false;
-            SetupScreen2.IsVisible = true;
-            await SetupScreen2.FadeTo(100, 250, Easing.Linear);
+            // SetupScreen2 stays shown under this screen; its chooser is what comes back.
+            ClubNumberList.IsVisible = true;
+            await ClubNumberList.FadeTo(100, 250, Easing.Linear);
             isTransitioning = false;
         }
 

@@ -41,7 +41,9 @@ namespace MelleNix
                 + "&timehour=" + hours.ToString() + "&timeminute=" + minutes.ToString()
                 + "&checkinid=" + Application.Current.Properties["lastCheckInID"].ToString() + "&token=" + MainPage.main.apiToken;
 
-            HttpResponseMessage response = await ConnectionHandler.PostAsync(this, null, "https://www.reports-portal.example/reports/geoappcorrectionsubmit.php", args2);
+            // No response (no connection) is a failure that is not a 400, so the mail is sent.
+            HttpResponseMessage response = await ConnectionHandler.PostAsync(this, null, "https://www.reports-portal.example/reports/geoappcorrectionsubmit.php", args2)
+                ?? new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable) { Content = new StringContent("") };
             // The body is read before the status check so it can go into the debug log and, for a
             // 400, into the alert.
             string data = await response.Content.ReadAsStringAsync();

@@ -3,6 +3,7 @@
 // Tap, Type, Flip, Scroll and Answer act on it by x:Name or visible text.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics.Metrics;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -20,9 +21,29 @@ namespace MelleNix.Phone
         public List<Uri> OpenedUris => services.OpenedUris;
         readonly PlatformServices services;
         double width, height;
+        static int requestsInFlight;
+        static MeterListener requests;
+
+        /// <summary>
+        /// Counts the app's HTTP requests in flight, from .NET's own http.client.active_requests.
+        /// </summary>
+        static MeterListener CountRequests()
+        {
+            var listener = new MeterListener
+            {
+                InstrumentPublished = (instrument, l) =>
+                {
+                    if (instrument.Meter.Name == "System.Net.Http" && instrument.Name == "http.client.active_requests") l.EnableMeasurementEvents(instrument);
+                }
+            };
+            listener.SetMeasurementEventCallback<long>((instrument, change, tags, state) => Interlocked.Add(ref requestsInFlight, (int)change));
+            listener.Start();
+            return listener;
+        }
 
         public Phone()
         {
+            requests ??= CountRequests();
             Loop = new MainLoop();
             SynchronizationContext.SetSynchronizationContext(Loop);
             services = new PlatformServices(Loop);
@@ -55,6 +76,10 @@ namespace MelleNix.Phone
                 page.Layout(new Rectangle(0, 0, width, height));
                 App.SendStart();
             }, null);
+            // The app's start waits on the remote settings before it opens its first page (a new
+            // HttpClient's first request is counted only once it is under way).
+            Settle();
+            WaitFor(() => requestsInFlight == 0);
             Settle();
             return this;
         }

@@ -21,6 +21,7 @@ using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -48,6 +49,8 @@ namespace MelleNix.Server
         public int Port { get; private set; }
         /// <summary>While set, every request is answered 503 with no body, as by a server that is down.</summary>
         public bool Down { get; set; }
+        /// <summary>While set, every request is dropped unanswered, as when the server cannot be reached.</summary>
+        public bool Unreachable { get; set; }
         public int TokenRequests;
         public List<Visit> Visits { get; } = new List<Visit>();
         /// <summary>Each request to a recording route: its path and form fields.</summary>
@@ -86,6 +89,11 @@ namespace MelleNix.Server
             _ = Task.Run(AcceptLoop);
         }
 
+        /// <summary>
+        /// Ends when the web host shuts down (Ctrl+C or SIGTERM).
+        /// </summary>
+        public Task WaitForShutdownAsync() => web.WaitForShutdownAsync();
+
         public async Task StopAsync()
         {
             listener.Stop();
@@ -100,7 +108,7 @@ namespace MelleNix.Server
             if (!File.Exists(file))
             {
                 using RSA key = RSA.Create(2048);
-                var request = new CertificateRequest("CN=MelleNix backend stand-in", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+                var request = new CertificateRequest("CN=MelleNix backend stand-in " + Guid.NewGuid().ToString("N"), key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
                 var names = new SubjectAlternativeNameBuilder();
                 foreach (string host in Hosts) names.AddDnsName(host);
                 names.AddIpAddress(IPAddress.Loopback);
@@ -186,7 +194,8 @@ namespace MelleNix.Server
         {
             app.Use(async (context, next) =>
             {
-                if (Down) context.Response.StatusCode = 503;
+                if (Unreachable) context.Abort();
+                else if (Down) context.Response.StatusCode = 503;
                 else await next();
             });
 

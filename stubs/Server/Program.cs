@@ -14,7 +14,7 @@ namespace MelleNix.Server
             var backend = new Backend();
             await backend.StartAsync(port);
             Console.WriteLine("Backend stand-in: proxy on http://127.0.0.1:" + backend.Port + ", data in " + backend.DataFolder);
-            await Task.Delay(-1);
+            await backend.WaitForShutdownAsync();
         }
     }
 }

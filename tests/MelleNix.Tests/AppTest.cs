@@ -44,7 +44,7 @@ namespace MelleNix.Tests
             foreach (string setting in new[] { "MELLENIX_GPS", "MELLENIX_CAMERA", "MELLENIX_THEME" })
                 Environment.SetEnvironmentVariable(setting, null);
             Backend.Data["remoteSettings"] = Settings.DeepClone();
-            Backend.Down = false;
+            Backend.Down = Backend.Unreachable = false;
             CrossPermissions.Current.Answer = PermissionStatus.Granted;
             ((EmailTask)CrossMessaging.Current.EmailMessenger).CanSendEmail = true;
             MainPage.goToPage = 0;

@@ -67,6 +67,41 @@ namespace MelleNix.Tests
         }
 
         [Fact]
+        public void LaterStartsOpenOnTheAddedUserAndSurviveRemovedAndEmptySlots()
+        {
+            StartLoggedIn();
+            MainPage.onOpenLoginSwitchUsers = true;
+            MainPage.main.LogOut();
+            Phone.Tap("Add");
+            Phone.Type("AddUserUsernameField", "sam@mail.example");
+            Phone.Type("AddUserPasswordField", "roof-5678");
+            Phone.Tap("Add user");
+            Phone.Sleep();
+            Start();
+            Assert.True(Phone.WaitForText("[entry UsernameField] sam@mail.example"));
+
+            Phone.Tap("Switch user");
+            Phone.Tap("Remove");
+            Phone.Tap("sam@mail.example");
+            Phone.Answer("Yes");
+            Phone.Tap("Log in");
+            Assert.True(Phone.WaitForText("Log in complete"));
+            Phone.Tap("Continue");
+            Assert.Contains("label StatusLabel: Not checked in", Phone.Screen());
+
+            MainPage.onOpenLoginSwitchUsers = true;
+            MainPage.main.LogOut();
+            Phone.Tap("Add");
+            Phone.Tap("Add user");
+            Assert.Equal("", Property("loginusername2"));
+            Phone.Sleep();
+            Start();
+            Phone.Tap("Switch user");
+            Assert.Contains("[row UsersListView 0] " + Login, Phone.Screen());
+            Assert.DoesNotContain("[row UsersListView 1]", Phone.Screen());
+        }
+
+        [Fact]
         public void LegacyUserKeysAreCarriedIntoSlotZero()
         {
             Start();

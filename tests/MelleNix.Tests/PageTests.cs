@@ -153,11 +153,15 @@ namespace MelleNix.Tests
             Phone.Answer("Okay");
 
             string mail = Path.Combine(DataFolder, "mail");
-            Backend.Down = true;
+            Backend.Unreachable = true;
+            Phone.SetTime("timePicker", new TimeSpan(6, 5, 0));
             Phone.Tap("Submit");
             Assert.True(Phone.WaitForText("An error occurred while submitting"));
             Phone.Answer("Okay");
-            Assert.Contains("Correction for Club#4736", File.ReadAllText(Directory.GetFiles(mail).Single()));
+            string sent = File.ReadAllText(Directory.GetFiles(mail).Single());
+            Assert.Contains("To: support@reports-portal.example", sent);
+            Assert.Contains("Correction for Club#4736", sent);
+            Assert.Contains("Local Time: 6:05am", sent);
         }
 
         [Fact]

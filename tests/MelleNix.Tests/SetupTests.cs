@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace MelleNix.Tests
@@ -30,10 +31,16 @@ namespace MelleNix.Tests
             Phone.Type("CompanyField", "Lone Star Baths");
             Phone.Tap("Next");
             Assert.Single(Phone.Screen().Split('\n'), line => line.EndsWith("] TX"));
+            Phone.Tap("backarrow.png");
+            Assert.Contains("label: Choose your store from the list", Phone.Screen());
+            Assert.DoesNotContain("label: Choose your store\n", Phone.Screen());
+            Phone.Tap("Back");
             Phone.Tap("TX");
             Phone.Tap("Austin, TX #4720");
             Assert.True(Phone.WaitForText("label SelectedClubLabel: Austin, TX #4720"));
             Phone.Tap("Yes");
+            Assert.Equal(new[] { "image CheckedInIcon: checkinbuttoncheckeddark.png", "label LabelCheckedInStatus: Setup complete" },
+                Phone.Screen().Split('\n').SkipWhile(line => !line.StartsWith("[button GPSButton]")).Skip(1).Where(line => line != ""));
             Assert.True(Phone.WaitFor(() => MainPage.main.currentInnerPageType == MainPage.PageType.None, 6));
             Assert.Equal("4720", Property("clubnumber"));
             Assert.Equal("TX", Property("clubstate"));
@@ -74,6 +81,11 @@ namespace MelleNix.Tests
             Assert.True(Phone.WaitFor(() => MainPage.main.currentInnerPageType == MainPage.PageType.None, 6));
             Assert.Equal("1234", Property("clubnumber"));
             Assert.Equal("true", Property("SetupComplete"));
+            // A later start has no login to show, so the main page stays open.
+            Phone.Sleep();
+            Start();
+            Assert.Equal(MainPage.PageType.None, MainPage.main.currentInnerPageType);
+            Assert.DoesNotContain("Log in", Phone.Screen());
 
             Properties.Remove("SetupComplete");
             Phone.Sleep();
@@ -84,7 +96,9 @@ namespace MelleNix.Tests
             Phone.Type("NameField", "Pat");
             Phone.Type("CompanyField", "Lone Star");
             Phone.Tap("Next");
+            Phone.Tap("backarrow.png");
             Phone.Tap("Demo mode");
+            Assert.DoesNotContain("Choose your store", Phone.Screen());
             Phone.Tap("Start demo");
             Assert.Equal("true", Property("DemoMode"));
             Assert.True(MainPage.main.demoMode);
