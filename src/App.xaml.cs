@@ -46,6 +46,7 @@ namespace MelleNix
                 Application.Current.Resources["ButtonLeftEdge"] = "buttonleftedgedark.png";
                 Application.Current.Resources["PageButtonSelectedColor"] = "#384042";
                 Application.Current.Resources["ListItemSelectedColor"] = "#394043";
+                Application.Current.Resources["SwitchBackgroundColor"] = "#627784";
                 Application.Current.Resources["SwitchOnColor"] = "#627784";
                 Application.Current.Resources["SwitchOffColor"] = "#111";
                 Application.Current.Resources["SwitchThumbColor"] = "#4e5e69";

@@ -327,7 +327,7 @@ namespace MelleNix
             var dtCheckIn = DateTime.Now;
 			// The server receives local time in month/day/year, 24-hour form, e.g. "06/27/2022
 			// 14:03:09". No time zone offset is sent.
-			string dateTimeCheckInString = dtCheckIn.ToString("MM/dd/yyyy HH:mm:ss");
+			string dateTimeCheckInString = dtCheckIn.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			JObject jsonContentObj = new JObject();
 			// Which JSON field name carries the store number depends on the program. If the
 			// program is neither value, no store number is sent.
@@ -414,7 +414,7 @@ namespace MelleNix
 			string sUrl = CoreAppData.LANRINIABaseURLCheckIn + "Geo/CheckOut";
 			System.Console.WriteLine("sUrl:" + sUrl);
 			var dtCheckOut = DateTime.Now;
-			string dateTimeCheckOutString = dtCheckOut.ToString("MM/dd/yyyy HH:mm:ss");
+			string dateTimeCheckOutString = dtCheckOut.ToString("MM/dd/yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 			JObject jsonContentObj = new JObject();
 			if (CoreAppData.appCurrentProgram == CoreAppData.appProgramType.ElroTo)
 			{

@@ -61,7 +61,8 @@ namespace MelleNix
                 StoreChosenView.IsVisible = true;
                 StoreChosenGoBackButton.IsVisible = true;
                 StoreNumberLabel.Text = "Store # " + storeNumber;
-                StoreAddressLabel.Text = Application.Current.Properties["rememberStoreName"].ToString();
+                storeName = Application.Current.Properties["rememberStoreName"].ToString();
+                StoreAddressLabel.Text = storeName;
             }
             else
             {
@@ -139,8 +140,8 @@ namespace MelleNix
 
         async void PopulateListWithCities(object sender, ItemTappedEventArgs e)
         {
-			// A state with no cities keeps the state list on screen while stepNumber has already
-			// moved to 1, so the next tap is read as a city index into a state list.
+			// A state with no cities keeps the state list on screen, so the step goes back to 0
+			// and the next tap is read as a state again.
 			if (storeLocationStates[e.ItemIndex].StoreLocationCities != null)
 			{
 				StoreListView.ItemsSource = storeLocationStates[e.ItemIndex].StoreLocationCities;
@@ -151,6 +152,10 @@ namespace MelleNix
 				    textCell.SetBinding(TextCell.TextProperty, "Name");
 				    return textCell;
 				});
+			}
+			else
+			{
+				stepNumber = 0;
 			}
 
 			((ListView)sender).SelectedItem = null;
@@ -230,7 +235,9 @@ namespace MelleNix
             {
                 stepNumber = 0;
                 // Going back from cities reloads states from the server rather than reusing
-                // storeLocationStates.
+                // storeLocationStates; the city list is hidden behind the spinner meanwhile.
+                LoadingStoresView.IsVisible = true;
+                StoreListView.IsVisible = false;
                 PopulateListWithStates();
             }
             else if(stepNumber == 2)

@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using Xamarin.Essentials;
 namespace MelleNix
 {
     public static class CoreAppData
@@ -238,6 +239,17 @@ namespace MelleNix
             {
                 Application.Current.Properties["maxUserIndex"] = "0";
 
+            }
+
+            // Remembered passwords are kept in the device's secure storage; those that an earlier
+            // version left in the properties are moved there.
+            for (int n = 0; n <= MainPage.main.maxUserIndex; n++)
+            {
+                if (Application.Current.Properties.ContainsKey("loginpassword" + n.ToString()))
+                {
+                    SecureStorage.SetAsync("loginpassword" + n.ToString(), Convert.ToString(Application.Current.Properties["loginpassword" + n.ToString()]));
+                    Application.Current.Properties.Remove("loginpassword" + n.ToString());
+                }
             }
 
             if (Application.Current.Properties.ContainsKey("currentUserIndex"))

@@ -55,7 +55,7 @@ namespace MelleNix
             {
                 System.Console.Write("MainPage.main.currentUserIndex:" + MainPage.main.currentUserIndex.ToString());
                 this.UsernameField.Text = Application.Current.Properties["loginusername" + MainPage.main.currentUserIndex.ToString()].ToString();
-                this.PasswordField.Text = Application.Current.Properties["loginpassword" + MainPage.main.currentUserIndex.ToString()].ToString();
+                this.PasswordField.Text = SecureStorage.GetAsync("loginpassword" + MainPage.main.currentUserIndex.ToString()).Result;
                 rememberPassword = Application.Current.Properties["loginsavepassword" + MainPage.main.currentUserIndex.ToString()].ToString();
             }
             else if (Application.Current.Properties.ContainsKey("User1SavePassword"))
@@ -64,11 +64,12 @@ namespace MelleNix
                 if (Application.Current.Properties.ContainsKey("loginsavepassword0") == false)
                 {
                     Application.Current.Properties["loginusername0"] = Application.Current.Properties["User1Username"];
-                    Application.Current.Properties["loginpassword0"] = Application.Current.Properties["User1Password"];
+                    SecureStorage.SetAsync("loginpassword0", Application.Current.Properties["User1Password"].ToString());
                     Application.Current.Properties["loginsavepassword0"] = Application.Current.Properties["User1SavePassword"];
                     this.UsernameField.Text = Application.Current.Properties["loginusername0"].ToString();
-                    this.PasswordField.Text = Application.Current.Properties["loginpassword0"].ToString();
+                    this.PasswordField.Text = Application.Current.Properties["User1Password"].ToString();
                     rememberPassword = Application.Current.Properties["loginsavepassword0"].ToString();
+                    Application.Current.Properties.Remove("User1Password");
                     Application.Current.SavePropertiesAsync();
                 }
             }
@@ -132,7 +133,7 @@ namespace MelleNix
                     this.SwitchUsersRemoveStackLayout.IsVisible = false;
                     userListViewData.RemoveUser(userListViewData.SelectedUser);
                     Application.Current.Properties["loginusername" + userid.ToString()] = "";
-                    Application.Current.Properties["loginpassword" + userid.ToString()] = "";
+                    SecureStorage.SetAsync("loginpassword" + userid.ToString(), "");
                     Application.Current.Properties["loginsavepassword" + userid.ToString()] = "";
                     Application.Current.Properties["username" + userid.ToString()] = "";
                     Application.Current.Properties["companyname" + userid.ToString()] = "";
@@ -155,13 +156,13 @@ namespace MelleNix
 
             else
             {
-                System.Console.WriteLine("Received item selected " + userListViewData.SelectedUser.Username);
+                System.Console.WriteLine("Received item selected " + userListViewData.SelectedUser.UserId.ToString());
                 this.SwitchUserOverlay.IsVisible = false;
                 MainPage.main.currentUserIndex = userListViewData.SelectedUser.UserId;
                 Application.Current.Properties["currentUserIndex"] = userListViewData.SelectedUser.UserId.ToString();
                 Application.Current.SavePropertiesAsync();
                 this.UsernameField.Text = Application.Current.Properties["loginusername" + userListViewData.SelectedUser.UserId.ToString()].ToString();
-                this.PasswordField.Text = Application.Current.Properties["loginpassword" + userListViewData.SelectedUser.UserId.ToString()].ToString();
+                this.PasswordField.Text = SecureStorage.GetAsync("loginpassword" + userListViewData.SelectedUser.UserId.ToString()).Result;
 
                 string rememberPassword = Application.Current.Properties["loginsavepassword" + userListViewData.SelectedUser.UserId.ToString()].ToString();
                 rememberPassword = rememberPassword.Replace("\"", "");
@@ -228,12 +229,12 @@ namespace MelleNix
             Application.Current.Properties["companyname" + newUserIndex.ToString()] = "";
             if (AddUserRememberPasswordSwitch.IsToggled == true)
             {
-                Application.Current.Properties["loginpassword" + newUserIndex.ToString()] = this.AddUserPasswordField.Text;
+                SecureStorage.SetAsync("loginpassword" + newUserIndex.ToString(), this.AddUserPasswordField.Text);
                 Application.Current.Properties["loginsavepassword" + newUserIndex.ToString()] = "true";
             }
             else
             {
-                Application.Current.Properties["loginpassword" + newUserIndex.ToString()] = "";
+                SecureStorage.SetAsync("loginpassword" + newUserIndex.ToString(), "");
                 Application.Current.Properties["loginsavepassword" + newUserIndex.ToString()] = "false";
             }
 
@@ -353,7 +354,7 @@ namespace MelleNix
             if (this.UsernameField.Text == "Apple" || this.UsernameField.Text == "Google")
             {
                 userField = "demo.reviewer@mail.example";
-                password = "DEMO_ACCOUNT_PASSWORD";
+                password = MainPage.main.remoteData.demoAccountPassword;
             }
 
             this.SubmitLeadIcon.Source = "checkinbuttoncircledark.png";
@@ -383,22 +384,22 @@ namespace MelleNix
 
 
 
-            System.Console.WriteLine("Logging in " + userField + " " + MainPage.main.remoteData.useLANRINIAAuthentification.ToString());
+            System.Console.WriteLine("Logging in " + MainPage.main.remoteData.useLANRINIAAuthentification.ToString());
             if (MainPage.main.remoteData.useLANRINIAAuthentification == true)
             {
                 string authResult = await MainPage.main.AuthenticateServer(userField, password);
-                System.Console.WriteLine("result: " + authResult);
+                System.Console.WriteLine("result: " + (authResult == "Error" ? authResult : "token received"));
                 this.SubmitLoginLoadingCircle.IsVisible = false;
                 if (authResult != "Error")
                 {
                     if (this.rememberPasswordSwitch.IsToggled == true)
                     {
-                        Application.Current.Properties["loginpassword" + MainPage.main.currentUserIndex.ToString()] = this.PasswordField.Text;
+                        SecureStorage.SetAsync("loginpassword" + MainPage.main.currentUserIndex.ToString(), this.PasswordField.Text ?? "");
                         Application.Current.Properties["loginsavepassword" + MainPage.main.currentUserIndex.ToString()] = "true";
                     }
                     else
                     {
-                        Application.Current.Properties["loginpassword" + MainPage.main.currentUserIndex.ToString()] = "";
+                        SecureStorage.SetAsync("loginpassword" + MainPage.main.currentUserIndex.ToString(), "");
                         Application.Current.Properties["loginsavepassword" + MainPage.main.currentUserIndex.ToString()] = "false";
                     }
                     if (MainPage.main.maxUserIndex == 0)
@@ -466,12 +467,12 @@ namespace MelleNix
                         {
                             if (this.rememberPasswordSwitch.IsToggled == true)
                             {
-                                Application.Current.Properties["loginpassword" + MainPage.main.currentUserIndex.ToString()] = this.PasswordField.Text;
+                                SecureStorage.SetAsync("loginpassword" + MainPage.main.currentUserIndex.ToString(), this.PasswordField.Text);
                                 Application.Current.Properties["loginsavepassword" + MainPage.main.currentUserIndex.ToString()] = "true";
                             }
                             else
                             {
-                                Application.Current.Properties["loginpassword" + MainPage.main.currentUserIndex.ToString()] = "";
+                                SecureStorage.SetAsync("loginpassword" + MainPage.main.currentUserIndex.ToString(), "");
                                 Application.Current.Properties["loginsavepassword" + MainPage.main.currentUserIndex.ToString()] = "false";
 
                             }
@@ -485,6 +486,12 @@ namespace MelleNix
                             this.SubmitLeadIcon.Source = "checkinbuttoncheckeddark.png";
                             this.SetupNext1ButtonC.IsVisible = true;
                         }
+                        else
+                        {
+                            this.LoginStatus.Text = "A technical error has occurred (8A)";
+                            this.SubmitLeadIcon.Source = "checkinbuttoncrossdark.png";
+                            this.SetupRetry1ButtonC.IsVisible = true;
+                        }
                     }
                     else
                     {
@@ -494,7 +501,7 @@ namespace MelleNix
                             this.SubmitLeadIcon.Source = "checkinbuttoncrossdark.png";
                             this.SetupBack1ButtonC.IsVisible = true;
                         }
-                        else if (result == "error" || result == "")
+                        else
                         {
                             this.LoginStatus.Text = "A technical error has occurred (8A)";
                             this.SubmitLeadIcon.Source = "checkinbuttoncrossdark.png";

@@ -174,13 +174,10 @@ namespace MelleNix
                 DateTime objdate;
                     String lastday;
 
-                    // The day of the year is stored, not the full date, so this value repeats from
-                    // one year to the next. The same objdate is used later for the stamped date.
+                    // objdate is used later for the stamped date. The day is recorded only once the
+                    // photo is uploaded (UploadImage), so a request without a photo comes back.
                     objdate = DateTime.Today;
                     lastday = objdate.DayOfYear.ToString();
-                    // Save this to properties, this will override.
-                    Application.Current.Properties["lastPhotoTakenDay"] = lastday;
-                    await Application.Current.SavePropertiesAsync();
 
                     if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                     {
@@ -290,6 +287,7 @@ namespace MelleNix
 
 
                             }
+                            image.Dispose();
 
                             // Called without await, since UploadImage is async void. Its own
                             // failures never reach the catch below.
@@ -314,12 +312,14 @@ namespace MelleNix
 
         /// <summary>
         /// Shows the overlay, posts the stamped file, and after success notifies a second endpoint.
-        /// Whatever the outcome, it then shows "Done" and closes the view after one second.
+        /// It then shows "Done", or that the photo could not be sent, and closes the view after one
+        /// second.
         /// </summary>
         private async void UploadImage(object sender, EventArgs args)
         {
             submissionOverlay.IsVisible = true;
             submissionStatus.IsVisible = true;
+            bool sent = false;
 
             String url;
             url = CoreAppData.LANRINIABaseURL + "Store/" + Application.Current.Properties["clubnumber"].ToString() + "/LeaseSchedule/Picture";
@@ -386,20 +386,24 @@ namespace MelleNix
 
 
                     // Any non-200 status, including other 2xx codes, is treated as a failure and
-                    // only logged.
+                    // logged.
                     var result = await MainPage.main.sharedClient.PostAsync(url, fileContent);
                     var resulttext = result.Content.ReadAsStringAsync().Result;
                     if (result.StatusCode == System.Net.HttpStatusCode.OK)
                     {
+	                    // The day of the year is stored, not the full date, so this value repeats
+	                    // from one year to the next.
+	                    Application.Current.Properties["lastPhotoTakenDay"] = DateTime.Today.DayOfYear.ToString();
+	                    await Application.Current.SavePropertiesAsync();
+	                    sent = true;
 
-	                    // Values are joined without URL encoding, so an '&' or '=' inside a stored
-	                    // property would break the form fields. A missing property key throws,
-	                    // which is caught below.
-	                    String submissionWithPhoto = "user=" + MainPage.main.userid + "&username=" + Application.Current.Properties["username"].ToString() +
-                            "&companyname=" + Application.Current.Properties["companyname"].ToString() +
+	                    // Values are URL-encoded, so an '&' or '=' inside a stored property stays in
+	                    // its form field. A missing property key throws, which is caught below.
+	                    String submissionWithPhoto = "user=" + MainPage.main.userid + "&username=" + Uri.EscapeDataString(Application.Current.Properties["username"].ToString()) +
+                            "&companyname=" + Uri.EscapeDataString(Application.Current.Properties["companyname"].ToString()) +
                             "&clubnumber=" + Application.Current.Properties["clubnumber"].ToString() +
-                            "&clubname=" + Application.Current.Properties["clubname"].ToString() + "&appversion=" + MainPage.main.appVersion + 
-	                            "&platform=" + Device.RuntimePlatform.ToString() + "&loginusername=" + Application.Current.Properties["loginusername"].ToString();
+                            "&clubname=" + Uri.EscapeDataString(Application.Current.Properties["clubname"].ToString()) + "&appversion=" + MainPage.main.appVersion + 
+	                            "&platform=" + Device.RuntimePlatform.ToString() + "&loginusername=" + Uri.EscapeDataString(Application.Current.Properties["loginusername"].ToString());
 
 	                    await MainPage.main.GetServerResponse(this, null, "https://app.example/geoappphotosubmitted.php", submissionWithPhoto);
 
@@ -414,9 +418,16 @@ namespace MelleNix
                 MainPage.main.AddDebugLog("(Photo235) Exception");
             }
 
-            // Reached after both success and failure, so the user sees "Done" either way.
-            loadingIndicator.ShowCheckMark();
-            SubmitStatusLabel.Text = "Done";
+            // Reached after both success and failure; "Done" is shown only when the photo was sent.
+            if (sent)
+            {
+                loadingIndicator.ShowCheckMark();
+                SubmitStatusLabel.Text = "Done";
+            }
+            else
+            {
+                SubmitStatusLabel.Text = "The photo could not be sent.";
+            }
 
             Device.StartTimer(TimeSpan.FromSeconds(1), () =>
             {

@@ -209,16 +209,17 @@ namespace MelleNix
                 case "Insulation":
                     return "producticoninsulation.png";
 
-                // The corrected names produce "Kitchen Remodeling" and "Outdoor Kitchen", not
-                // "Kitchens" or "Outdoor Kitchens", so these cases only match names passed in
-                // unchanged.
+                // The corrected names are "Kitchen Remodeling" and "Outdoor Kitchen"; "Kitchens" and
+                // "Outdoor Kitchens" match names passed in unchanged.
                 case "Kitchens":
+                case "Kitchen Remodeling":
                     return "producticonkitchens.png";
 
                 case "Other":
                     return "producticonother.png";
 
                 case "Outdoor Kitchens":
+                case "Outdoor Kitchen":
                     return "producticonoutdoorliving.png";
 
                 case "Outdoor Living":

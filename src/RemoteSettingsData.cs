@@ -121,6 +121,12 @@ namespace MelleNix
         public bool directConnectButtonAddUsername { get; set; }
 
         public bool directConnectUseInternal { get; set; }           
+
+        /// <summary>
+        /// The password of the demo account that the "Apple" and "Google" logins use, kept on the
+        /// server rather than in the app.
+        /// </summary>
+        public string demoAccountPassword { get; set; }
        
         public RemoteSettingsData()
         {
@@ -241,6 +247,8 @@ namespace MelleNix
             directConnectButtonAddUsername = false;
 
             directConnectUseInternal = false;
+
+            demoAccountPassword = "";
 
             // appContext is declared after the constructor but still gets its default here, before
             // any deserializer sets it.

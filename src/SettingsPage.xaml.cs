@@ -78,8 +78,8 @@ namespace MelleNix
                 string strLoc = String.Format("{0},{1}", MainPage.main.lastLat, MainPage.main.lastLong);
                 // The body needs the "userid", "username", "companyname", "clubnumber", "clubname"
                 // and "loginusername" properties. Any missing key throws and lands in the catch
-                // below.
-                var requestContent = "data=" + strLoc + "&user=" + Application.Current.Properties["userid"].ToString() + "&username=" + Application.Current.Properties["username"].ToString() + "&companyname=" + Application.Current.Properties["companyname"].ToString() + "&clubnumber=" + Application.Current.Properties["clubnumber"].ToString() + "&clubname=" + Application.Current.Properties["clubname"].ToString() + "&appversion=" + MainPage.main.appVersion + "&platform=" + Device.RuntimePlatform.ToString() + "&loginusername=" + Application.Current.Properties["loginusername"].ToString() + "&debuglog=" + Application.Current.Properties["debugLog"].ToString();
+                // below. The free-text values are URL-encoded so an '&', '=' or '+' stays in its field.
+                var requestContent = "data=" + strLoc + "&user=" + Application.Current.Properties["userid"].ToString() + "&username=" + Uri.EscapeDataString(Application.Current.Properties["username"].ToString()) + "&companyname=" + Uri.EscapeDataString(Application.Current.Properties["companyname"].ToString()) + "&clubnumber=" + Application.Current.Properties["clubnumber"].ToString() + "&clubname=" + Uri.EscapeDataString(Application.Current.Properties["clubname"].ToString()) + "&appversion=" + MainPage.main.appVersion + "&platform=" + Device.RuntimePlatform.ToString() + "&loginusername=" + Uri.EscapeDataString(Application.Current.Properties["loginusername"].ToString()) + "&debuglog=" + Uri.EscapeDataString(Application.Current.Properties["debugLog"].ToString());
 
                 data = await MainPage.main.GetServerResponse(this, null, "https://shop.example/geonew/geoappsubmitlog.php", requestContent);
 
@@ -111,14 +111,14 @@ namespace MelleNix
                     await MainPage.main.DisplayAlert("Error", "Sorry, sending the log failed. (S96) Error:" + extraError + " " + data, "Continue");
 
 
-                    // If the upload fails, the same form body is offered by e-mail when the device
-                    // can send mail.
+                    // If the upload fails, the same form body, decoded, is offered by e-mail when
+                    // the device can send mail.
                     IEmailTask emailMessenger = CrossMessaging.Current.EmailMessenger;
 
                     if (emailMessenger.CanSendEmail)
                     {
 
-                        emailMessenger.SendEmail("support@mail.example", "Debug Log", requestContent);
+                        emailMessenger.SendEmail("support@mail.example", "Debug Log", Uri.UnescapeDataString(requestContent));
 
                     }
                 }
@@ -142,8 +142,9 @@ namespace MelleNix
 
                 string strLoc = String.Format("{0},{1}", MainPage.main.lastLat, MainPage.main.lastLong);
                 // The body is built again here because the try block's variable is out of scope in
-                // the catch.
-                var requestContent = "data=" + strLoc + "&user=" + Application.Current.Properties["userid"].ToString() + "&username=" + Application.Current.Properties["username"].ToString() + "&companyname=" + Application.Current.Properties["companyname"].ToString() + "&clubnumber=" + Application.Current.Properties["clubnumber"].ToString() + "&clubname=" + Application.Current.Properties["clubname"].ToString() + "&appversion=" + MainPage.main.appVersion + "&platform=" + Device.RuntimePlatform.ToString() + "&loginusername=" + Application.Current.Properties["loginusername"].ToString() + "&debuglog=" + Application.Current.Properties["debugLog"].ToString();
+                // the catch. A missing key may be what failed above, so it is written as "".
+                string Value(string key) => Application.Current.Properties.TryGetValue(key, out object value) ? value.ToString() : "";
+                var requestContent = "data=" + strLoc + "&user=" + Value("userid") + "&username=" + Value("username") + "&companyname=" + Value("companyname") + "&clubnumber=" + Value("clubnumber") + "&clubname=" + Value("clubname") + "&appversion=" + MainPage.main.appVersion + "&platform=" + Device.RuntimePlatform.ToString() + "&loginusername=" + Value("loginusername") + "&debuglog=" + Value("debugLog");
 
                 IEmailTask emailMessenger = CrossMessaging.Current.EmailMessenger;
 
@@ -205,7 +206,7 @@ namespace MelleNix
 
         async void SwitchUsersButtonClicked(object sender, EventArgs args)
         {
-            string loginName = Application.Current.Properties["loginusername"].ToString();
+            string loginName = Application.Current.Properties.TryGetValue("loginusername", out object login) ? login.ToString() : "";
 
             if (await MainPage.main.DisplayAlert("Log out?", "You are currently logged into the app as " + loginName + " do you wish to log out?", "Yes", "No"))
             {
@@ -219,7 +220,7 @@ namespace MelleNix
         async void LogOutUserButtonClicked(object sender, EventArgs args)
         {
 
-            string loginName = Application.Current.Properties["loginusername"].ToString();
+            string loginName = Application.Current.Properties.TryGetValue("loginusername", out object login) ? login.ToString() : "";
 
             if (await MainPage.main.DisplayAlert("Log out?", "You are currently logged into the app as " + loginName + " do you wish to log out?", "Yes", "No"))
             {

@@ -395,7 +395,7 @@ namespace MelleNix
             {
 
                 userField = "demo.reviewer@mail.example";
-                password = "DEMO_PASSWORD_PLACEHOLDER";
+                password = MainPage.main.remoteData.demoAccountPassword;
             }
 
             Application.Current.Properties["loginusername0"] = userField;
@@ -429,12 +429,12 @@ namespace MelleNix
                 {
                     if (rememberPasswordSwitch.IsToggled)
                     {
-                        Application.Current.Properties["loginpassword0"] = PasswordField.Text;
+                        SecureStorage.SetAsync("loginpassword0", PasswordField.Text ?? "");
                         Application.Current.Properties["loginsavepassword0"] = "true";
                     }
                     else
                     {
-                        Application.Current.Properties["loginpassword0"] = "";
+                        SecureStorage.SetAsync("loginpassword0", "");
                         Application.Current.Properties["loginsavepassword0"] = "false";
                     }
                     Application.Current.Properties["CurrentUser"] = "1";
@@ -453,7 +453,7 @@ namespace MelleNix
             if (MainPage.main.remoteData.useRENVOLORAuthentification)
             {
                 String serverURL = "https://shop.example/geoapplogin.php";
-                String parameters = "user=" + MainPage.main.userid + "&loginusername=" + UsernameField.Text + "&loginpassword=" + PasswordField.Text + "&appversion=" + MainPage.main.appVersion + "&platform=" + Device.RuntimePlatform;
+                String parameters = "user=" + MainPage.main.userid + "&loginusername=" + Uri.EscapeDataString(UsernameField.Text ?? "") + "&loginpassword=" + Uri.EscapeDataString(PasswordField.Text ?? "") + "&appversion=" + MainPage.main.appVersion + "&platform=" + Device.RuntimePlatform;
                 try
                 {
                     output = await MainPage.main.GetServerResponse(this, null, serverURL, parameters);
@@ -472,18 +472,24 @@ namespace MelleNix
                         {
                             if (rememberPasswordSwitch.IsToggled)
                             {
-                                Application.Current.Properties["loginpassword0"] = PasswordField.Text;
+                                SecureStorage.SetAsync("loginpassword0", PasswordField.Text);
                                 Application.Current.Properties["loginsavepassword0"] = "true";
                             }
                             else
                             {
-                                Application.Current.Properties["loginpassword0"] = "";
+                                SecureStorage.SetAsync("loginpassword0", "");
                                 Application.Current.Properties["loginsavepassword0"] = "false";
                             }
                             Application.Current.SavePropertiesAsync();
                             LoginStatus.Text = "Log in complete";
                             SubmitLeadIcon.Source = "checkinbuttoncheckeddark.png";
                             SetupNext1ButtonC.IsVisible = true;
+                        }
+                        else
+                        {
+                            LoginStatus.Text = "A technical error has occurred (Could not reach server 8A)";
+                            SubmitLeadIcon.Source = "checkinbuttoncrossdark.png";
+                            SetupRetry1ButtonC.IsVisible = true;
                         }
                     }
                     else
@@ -494,7 +500,7 @@ namespace MelleNix
                             SubmitLeadIcon.Source = "checkinbuttoncrossdark.png";
                             SetupBack1ButtonC.IsVisible = true;
                         }
-                        else if (output == "error" || output == "")
+                        else
                         {
                             LoginStatus.Text = "A technical error has occurred (Could not reach server 8A)";
                             SubmitLeadIcon.Source = "checkinbuttoncrossdark.png";

@@ -34,10 +34,10 @@ namespace MelleNix
             int minutes = timePicker.Time.Minutes;
 
             string args2 = "type=start&user=" + Application.Current.Properties["userid"].ToString()
-                + "&username=" + Application.Current.Properties["username"].ToString()
+                + "&username=" + Uri.EscapeDataString(Application.Current.Properties["username"].ToString())
                 + "&clubnumber=" + Application.Current.Properties["clubnumber"].ToString()
                 + "&appversion=" + MainPage.main.appVersion
-                + "&loginusername=" + Application.Current.Properties["loginusername"].ToString()
+                + "&loginusername=" + Uri.EscapeDataString(Application.Current.Properties["loginusername"].ToString())
                 + "&timehour=" + hours.ToString() + "&timeminute=" + minutes.ToString()
                 + "&checkinid=" + Application.Current.Properties["lastCheckInID"].ToString() + "&token=" + MainPage.main.apiToken;
 
@@ -62,6 +62,11 @@ namespace MelleNix
                 if (hours > 12)
                 {
                     hours = hours - 12;
+                }
+                // The hour after midnight reads 12, e.g. 00:30 becomes "12:30am".
+                if (hours == 0)
+                {
+                    hours = 12;
                 }
                 // Pads single-digit minutes so 9:07 reads "9:07am", not "9:7am".
                 if (minutes < 10)
@@ -127,6 +132,10 @@ namespace MelleNix
                     if (hours > 12)
                     {
                         hours = hours - 12;
+                    }
+                    if (hours == 0)
+                    {
+                        hours = 12;
                     }
                     if (minutes < 10)
                     {

@@ -29,8 +29,8 @@ namespace MelleNix
             System.Console.WriteLine("Generate user list, maximum:" + maxUserIndex.ToString());
             for (int i = 0; i < maxUserIndex; i++)
             {
-                string username = Application.Current.Properties["loginusername" + i.ToString()].ToString();
-                // An empty username marks a freed slot. It is skipped, but the slot index is kept
+                string username = Application.Current.Properties.TryGetValue("loginusername" + i.ToString(), out object name) ? name.ToString() : "";
+                // An empty or missing username (a setup without a login) marks a freed slot. It is skipped, but the slot index is kept
                 // as UserId, so ids can have gaps.
                 if (username != "")
                 {

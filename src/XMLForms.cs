@@ -50,7 +50,7 @@ namespace MelleNix
                 requestContent = "club=" + clubNumber + "&token=" + MainPage.main.apiToken + "&loginusername=" + Application.Current.Properties["loginusername"].ToString();
             }
 
-            Console.WriteLine("GetServerResponse " + requestContent);
+            Console.WriteLine("GetServerResponse " + clubNumber);
 
             return await MainPage.main.GetServerResponse(this, null, "https://shop.example/clubxml/getxml.php", requestContent);
 
@@ -132,6 +132,12 @@ namespace MelleNix
                             case XmlNodeType.XmlDeclaration:
                                 break;
                         }
+                    }
+
+                    // A last product with no text still gets its empty "/x/" slot.
+                    if (!lastWasText)
+                    {
+                        productData.productDetails = productData.productDetails + "/x/";
                     }
 
                     // On a parse error, the strings built so far are returned.

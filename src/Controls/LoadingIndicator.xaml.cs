@@ -12,8 +12,8 @@ namespace MelleNix.Controls
         {
             InitializeComponent();
 
-            // Runs every 15 ms, 8 degrees a step, about one turn every 0.7 seconds; returning true
-            // keeps it going for the life of the control.
+            // Runs every 15 ms, 8 degrees a step, about one turn every 0.7 seconds, while the
+            // control is on a page; once its view is taken off the page the timer stops.
             Device.StartTimer(TimeSpan.FromMilliseconds(15), () =>
             {
                 RotatingIndicator.Rotation = loadingIconRotation;
@@ -23,7 +23,12 @@ namespace MelleNix.Controls
                 {
                     loadingIconRotation -= 360;
                 }
-                return true;
+                Element root = this;
+                while (root.Parent != null)
+                {
+                    root = root.Parent;
+                }
+                return root is Page;
 			});
 		}
 

@@ -51,6 +51,8 @@ namespace MelleNix.Server
         public bool Down { get; set; }
         /// <summary>While set, every request is dropped unanswered, as when the server cannot be reached.</summary>
         public bool Unreachable { get; set; }
+        /// <summary>While set, every request is answered 200 with this text, as by a server that answers out of turn.</summary>
+        public string Reply { get; set; }
         public int TokenRequests;
         public List<Visit> Visits { get; } = new List<Visit>();
         /// <summary>Each request to a recording route: its path and form fields.</summary>
@@ -196,6 +198,7 @@ namespace MelleNix.Server
             {
                 if (Unreachable) context.Abort();
                 else if (Down) context.Response.StatusCode = 503;
+                else if (Reply != null) await context.Response.WriteAsync(Reply);
                 else await next();
             });
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -11,6 +12,7 @@ using Newtonsoft.Json.Linq;
 using Plugin.Messaging;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
+using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,6 +29,7 @@ namespace MelleNix.Tests
         protected const string Login = "pat@mail.example", Password = "tile-1234";
         protected static readonly Backend Backend = StartBackend();
         static readonly JObject Settings = (JObject)Backend.RemoteSettings.DeepClone();
+        static readonly CultureInfo Culture = CultureInfo.CurrentCulture;
         protected readonly string DataFolder = Path.Combine(Path.GetTempPath(), "mellenix-test-" + Guid.NewGuid().ToString("N"));
         protected Phone.Phone Phone;
 
@@ -45,6 +48,8 @@ namespace MelleNix.Tests
                 Environment.SetEnvironmentVariable(setting, null);
             Backend.Data["remoteSettings"] = Settings.DeepClone();
             Backend.Down = Backend.Unreachable = false;
+            Backend.Reply = null;
+            CultureInfo.CurrentCulture = Culture;
             CrossPermissions.Current.Answer = PermissionStatus.Granted;
             ((EmailTask)CrossMessaging.Current.EmailMessenger).CanSendEmail = true;
             MainPage.goToPage = 0;
@@ -61,6 +66,8 @@ namespace MelleNix.Tests
         protected IDictionary<string, object> Properties => Application.Current.Properties;
 
         protected string Property(string key) => Properties.TryGetValue(key, out object value) ? value?.ToString() : null;
+
+        protected static string SavedPassword(int user) => SecureStorage.GetAsync("loginpassword" + user).Result;
 
         /// <summary>
         /// What a phone that went through setup has saved, plus the given keys.

@@ -42,6 +42,7 @@ namespace MelleNix.Tests
         [Fact]
         public void SwitchRendererTintsACustomSwitchAndRefusesAPlainOne()
         {
+            Start();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             Type rendererType = Registrar.Registered.GetHandlerType(typeof(CustomSwitch));
             Assert.Equal(typeof(MySwitchRendererd), rendererType);
@@ -51,6 +52,10 @@ namespace MelleNix.Tests
             Assert.Equal(new Android.Graphics.Color(255, 0, 0, 255), renderer.Control.ThumbDrawable.ColorFilter);
             Assert.Equal(new Android.Graphics.Color(0, 0, 255, 255), renderer.Control.TrackDrawable.ColorFilter);
             Assert.Equal(PorterDuff.Mode.Multiply, renderer.Control.TrackDrawable.FilterMode);
+
+            var withImage = (MySwitchRendererd)Activator.CreateInstance(rendererType, Android.App.Application.Context);
+            withImage.SetElement(new CustomSwitch { SwitchThumbImage = "icon.png" });
+            Assert.Equal(MelleNix.Droid.Resource.Drawable.icon, withImage.Control.ThumbResource);
 
             var plain = (MySwitchRendererd)Activator.CreateInstance(rendererType, Android.App.Application.Context);
             Assert.Throws<InvalidCastException>(() => plain.SetElement(new Switch()));

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using MelleNix.Server;
 using Xunit;
 
@@ -47,6 +48,7 @@ namespace MelleNix.Tests
         [Fact]
         public void ManualCheckInChoosesAndRemembersTheStore()
         {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             StartLoggedIn();
             Phone.Tap("Check In");
             Assert.True(Phone.WaitForText("GPS not available on this platform"));
@@ -65,6 +67,10 @@ namespace MelleNix.Tests
 
             MainPage.main.OpenChooseStorePage(this, null);
             Assert.Contains("label StoreAddressLabel: Austin #6188, TX", Phone.Screen());
+            Phone.Flip("RememberLocationSwitch");
+            Phone.Tap("Done");
+            Assert.Equal("Austin #6188, TX", Property("rememberStoreName"));
+            MainPage.main.OpenChooseStorePage(this, null);
             Phone.Tap("Choose a different store");
             Assert.True(Phone.WaitForText("[row StoreListView 1] TX"));
         }
@@ -97,6 +103,7 @@ namespace MelleNix.Tests
             Phone.Answer("Okay");
             Assert.Equal("1", Property("isCheckedIn0"));
 
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             StartLoggedIn(("isCheckedIn0", "1"), ("lastCheckInDay0", DateTime.Now.DayOfYear.ToString()));
             Phone.Tap("Check Out");
             Assert.True(Phone.WaitForText("label StatusLabel: Checked out"));

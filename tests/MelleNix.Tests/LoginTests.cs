@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace MelleNix.Tests
@@ -11,10 +12,12 @@ namespace MelleNix.Tests
             Saved();
             Start();
             Assert.True(Phone.WaitForText("[entry PasswordField] " + new string('*', Password.Length)));
+            Assert.Equal(Password, SavedPassword(0));
+            Assert.DoesNotContain(Password, File.ReadAllText(Path.Combine(DataFolder, "properties.json")));
             Phone.Flip("rememberPasswordSwitch");
             Phone.Tap("Log in");
             Assert.True(Phone.WaitForText("Log in complete"));
-            Assert.Equal("", Property("loginpassword0"));
+            Assert.Equal("", SavedPassword(0));
             Assert.Equal("false", Property("loginsavepassword0"));
             Phone.Tap("Continue");
             Assert.Equal(MainPage.PageType.None, MainPage.main.currentInnerPageType);
@@ -27,7 +30,7 @@ namespace MelleNix.Tests
             Phone.Tap("Log in");
             Assert.True(Phone.WaitForText("Log in username or password not found."));
             Assert.Equal(requests + 3, Backend.TokenRequests);
-            Assert.Equal("wrong", Property("loginpassword0"));
+            Assert.Equal("wrong", SavedPassword(0));
         }
 
         [Fact]
@@ -44,7 +47,8 @@ namespace MelleNix.Tests
             Phone.Tap("Add user");
             Assert.Equal(1, MainPage.main.currentUserIndex);
             Assert.Contains("[entry UsernameField] sam@mail.example", Phone.Screen());
-            Assert.Equal("roof-5678", Property("loginpassword1"));
+            Assert.Equal("roof-5678", SavedPassword(1));
+            Assert.Null(Property("loginpassword1"));
             Phone.Tap("Log in");
             Assert.True(Phone.WaitForText("Log in complete"));
 
@@ -111,7 +115,8 @@ namespace MelleNix.Tests
             Properties["maxUserIndex"] = "0";
             var login = new LoginPage();
             Assert.Equal("old@mail.example", Property("loginusername0"));
-            Assert.Equal("old-pass", Property("loginpassword0"));
+            Assert.Equal("old-pass", SavedPassword(0));
+            Assert.Null(Property("User1Password"));
         }
 
         [Fact]

@@ -92,11 +92,24 @@ namespace MelleNix.Tests
             SetRemote("requestTakePhoto", "Front");
             StartLoggedIn();
             int reports = Records("/geoappphotosubmitted.php");
+            Backend.Down = true;
+            OpenAfterSettings(8);
+            Phone.Tap("Take Photo");
+            Assert.True(Phone.WaitForText("label SubmitStatusLabel: The photo could not be sent."), Phone.Screen());
+            Assert.True(Phone.WaitFor(() => MainPage.main.currentInnerPageType == MainPage.PageType.None, 3));
+            Assert.Equal("0", Property("lastPhotoTakenDay"));
+
+            Backend.Down = false;
+            Phone.Settle();
             OpenAfterSettings(8);
             Assert.Contains("front of the home services display", Phone.Screen());
             Phone.Tap("Take Photo");
             Assert.True(Phone.WaitForText("label SubmitStatusLabel: Done"), Phone.Screen());
+            var spinner = Phone.Find<Controls.LoadingIndicator>("loadingIndicator").FindByName<Image>("RotatingIndicator");
             Assert.True(Phone.WaitFor(() => MainPage.main.currentInnerPageType == MainPage.PageType.None, 3));
+            double rotation = spinner.Rotation;
+            Phone.Settle(0.2);
+            Assert.Equal(rotation, spinner.Rotation);
             Assert.Equal(reports + 1, Records("/geoappphotosubmitted.php"));
             string picture = Directory.GetFiles(Path.Combine(Backend.DataFolder, "pictures", "4720"), "Display Front *.jpg").OrderBy(File.GetLastWriteTime).Last();
             using SKBitmap sent = SKBitmap.Decode(picture);
@@ -125,7 +138,13 @@ namespace MelleNix.Tests
             Assert.Equal(DateTime.Today.DayOfYear.ToString(), Property("lastPhotoTakenDay"));
 
             SetRemote("requestTakePhoto", "Front");
+            CrossPermissions.Current.Answer = PermissionStatus.Granted;
             StartLoggedIn();
+            OpenAfterSettings(8);
+            Phone.Tap("Take Photo");
+            Assert.True(Phone.WaitForText("No camera available."));
+            Phone.Answer("OK");
+            Assert.Equal("0", Property("lastPhotoTakenDay"));
             OpenAfterSettings(8);
             Phone.Tap("Cancel");
             Assert.Equal("0", Property("lastPhotoTakenDay"));
@@ -143,7 +162,7 @@ namespace MelleNix.Tests
             Phone.SetTime("timePicker", new TimeSpan(0, 5, 0));
             Phone.Tap("Submit");
             Assert.True(Phone.WaitForText("label SubmitStatusLabel: Done"));
-            Assert.Equal("0:05am", Property("lastCheckInTime"));
+            Assert.Equal("12:05am", Property("lastCheckInTime"));
 
             Properties["clubnumber"] = "4736";
             Phone.Settle(1.2);

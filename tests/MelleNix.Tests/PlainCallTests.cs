@@ -13,6 +13,7 @@ namespace MelleNix.Tests
             var concessions = new ClubConcessions();
             Assert.StartsWith(",,,,Statewide Remodeling Inc,", concessions.GetConcessionListForClub("4720"));
             Assert.Equal("", concessions.GetConcessionListForClub("1"));
+            Assert.Equal("Suntech Heat & Air", concessions.GetConcessionListForClub("8241").Split(',')[27]);
             Assert.False(concessions.IsProductServicedByCompany("4720", "Windows", "Power- Austin"));
             Assert.Equal("Walk-In Tubs", ProductDefinitions.GetCorrectedProductString("Walk-in Bath-S"));
             Assert.Equal("Unknown", ProductDefinitions.GetCorrectedProductString("Unknown"));

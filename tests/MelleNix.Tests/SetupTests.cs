@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -11,9 +12,9 @@ namespace MelleNix.Tests
             Assert.True(Phone.WaitForText("[button] I don't have a login"));
         }
 
-        void LogIn(string password)
+        void LogIn(string password, string login = Login)
         {
-            Phone.Type("UsernameField", Login);
+            Phone.Type("UsernameField", login);
             Phone.Type("PasswordField", password);
             Phone.Tap("Log in");
         }
@@ -47,7 +48,7 @@ namespace MelleNix.Tests
             Assert.Equal("Austin, TX #4720", Property("clubname"));
             Assert.Equal("true", Property("SetupComplete"));
             Assert.Equal("Pat Rivera", Property("username0"));
-            Assert.Equal(Password, Property("loginpassword0"));
+            Assert.Equal(Password, SavedPassword(0));
         }
 
         [Fact]
@@ -57,18 +58,25 @@ namespace MelleNix.Tests
             LogIn("wrong");
             Assert.True(Phone.WaitForText("Log in username or password not found."));
             Phone.Tap("Back");
+            // The reviewers' name takes the demo account, whose password comes with the remote settings.
+            LogIn("", "Apple");
+            Assert.True(Phone.WaitForText("Log in complete"));
 
             SetRemote("useLANRINIAAuthentification", false);
             SetRemote("useRENVOLORAuthentification", true);
             Phone.Sleep();
             StartSetup();
             Backend.Down = true;
-            LogIn(Password);
+            LogIn("deck+9&up", "kim@mail.example");
             Assert.True(Phone.WaitForText("(Could not reach server 8B)"));
             Backend.Down = false;
+            Backend.Reply = "error/x/The database is busy";
+            Phone.Tap("Retry");
+            Assert.True(Phone.WaitForText("(Could not reach server 8A)"));
+            Backend.Reply = null;
             Phone.Tap("Retry");
             Assert.True(Phone.WaitForText("Log in complete"));
-            Assert.Equal(Login, Property("loginusername0"));
+            Assert.Equal("kim@mail.example", Property("loginusername0"));
         }
 
         [Fact]
@@ -81,6 +89,17 @@ namespace MelleNix.Tests
             Assert.True(Phone.WaitFor(() => MainPage.main.currentInnerPageType == MainPage.PageType.None, 6));
             Assert.Equal("1234", Property("clubnumber"));
             Assert.Equal("true", Property("SetupComplete"));
+            // With no login name saved, a log that cannot be built is mailed and Log out opens the login.
+            Properties["debugLog"] = "line one\n";
+            Phone.Tap("Settings");
+            Phone.Tap("Send log");
+            Assert.True(Phone.WaitForText("sending the log failed. (S111)"));
+            Phone.Answer("Continue");
+            Assert.Contains("line one", File.ReadAllText(Directory.GetFiles(Path.Combine(DataFolder, "mail")).Single()));
+            Phone.Tap("Log out");
+            Assert.True(Phone.WaitForText("do you wish to log out?"));
+            Phone.Answer("Yes");
+            Assert.Equal(MainPage.PageType.Login, MainPage.main.currentInnerPageType);
             // A later start has no login to show, so the main page stays open.
             Phone.Sleep();
             Start();

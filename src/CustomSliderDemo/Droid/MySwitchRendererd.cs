@@ -57,8 +57,8 @@ namespace CustomSliderDemo.Droid
                 view.SwitchThumbImage = view.SwitchThumbImage.Replace(".jpg", "").Replace(".png", "");
 
                 // GetField returns null for an unknown name, which makes this line throw.
-                _ = (int)typeof(MelleNix.Droid.Resource.Drawable).GetField(view.SwitchThumbImage).GetValue(null);
-                Control.SetThumbResource(2131165534);
+                int thumbResource = (int)typeof(MelleNix.Droid.Resource.Drawable).GetField(view.SwitchThumbImage).GetValue(null);
+                Control.SetThumbResource(thumbResource);
             }
         }
     }
