@@ -140,7 +140,7 @@ namespace MelleNix
             }
             else
             {
-                MainPage.goToPage = 2;//if the door product page is 2
+                MainPage.goToPage = (int)MainPage.PageType.Products;
                 MainPage.main.CloseInnerPage(this, null);
             }
         }

@@ -372,11 +372,11 @@ namespace MelleNix
                 fileContent.Add(postform, "ImageFile", "filename.jpg");
                 fileContent.Add(typeForm, "Name");
                 
-                // A 10-second fallback closes the view while isInInnerPage is still 8, so the page
+                // A 10-second fallback closes the view while the photo page is still open, so the page
                 // doesn't stay stuck if the post is slow. Returning false makes it run once.
                 Device.StartTimer(TimeSpan.FromSeconds(10), () =>
                 {
-                    if (MainPage.main.isInInnerPage == 8)
+                    if (MainPage.main.isInInnerPage == (int)MainPage.PageType.Photo)
                     {
                         MainPage.main.CloseLeadView(this, null);
                     }

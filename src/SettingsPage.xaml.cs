@@ -160,13 +160,13 @@ namespace MelleNix
         async void SettingsPhotoClicked(object sender, EventArgs args)
         {
             // The next page number is recorded before the shared close path runs.
-            MainPage.goToPage = 8;
+            MainPage.goToPage = (int)MainPage.PageType.Photo;
             BackButtonClicked(sender, args);
         }
 
         async void GoToLogPage(object sender, EventArgs args)
         {
-            MainPage.goToPage = 9;
+            MainPage.goToPage = (int)MainPage.PageType.CheckinLog;
             BackButtonClicked(sender, args);
         }
 
@@ -196,7 +196,7 @@ namespace MelleNix
         async void SetNewFenceButtonClicked(object sender, EventArgs args)
         {
             SetupPage.addFenceFromSettings = true;
-            MainPage.goToPage = 5;
+            MainPage.goToPage = (int)MainPage.PageType.Setup;
             BackButtonClicked(sender, args);
         }
 

@@ -83,7 +83,7 @@ namespace Android.Runtime
 
 namespace Android.OS
 {
-    public enum BuildVersionCodes { Tiramisu = 33 }
+    public enum BuildVersionCodes { JellyBean = 16, Tiramisu = 33 }
 
     public static class Build
     {

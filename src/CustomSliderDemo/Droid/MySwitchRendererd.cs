@@ -33,7 +33,7 @@ namespace CustomSliderDemo.Droid
             // CustomSwitch.
             var view = (CustomSwitch)Element;
 
-            if ((int)Build.VERSION.SdkInt >= 16)  // >= Jelly_Bean
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.JellyBean)
             {
                 if (!string.IsNullOrEmpty(view.SwitchThumbImage))
                 {
