@@ -203,11 +203,11 @@ namespace MelleNix
 				var day = DateTime.Now;
 				int dayInYear = day.DayOfYear;
 
-				string myString = Application.Current.Properties["lastCheckInDay" + MainPage.main.currentUserIndex.ToString()].ToString();
-				int imyString = int.Parse(myString);
+				string lastCheckInDayString = Application.Current.Properties["lastCheckInDay" + MainPage.main.currentUserIndex.ToString()].ToString();
+				int lastCheckInDay = int.Parse(lastCheckInDayString);
 				// The comparison uses only DayOfYear, so the same day number in a later year still
 				// counts as today.
-				if (imyString != dayInYear)
+				if (lastCheckInDay != dayInYear)
 				{
 					Application.Current.Properties["isCheckedIn" + MainPage.main.currentUserIndex.ToString()] = "0";
 					Application.Current.SavePropertiesAsync();
@@ -315,7 +315,6 @@ namespace MelleNix
             double sendCheckInTime = System.DateTimeOffset.Now.Hour * (60.0 * 60.0) + System.DateTimeOffset.Now.Minute * 60.0 + System.DateTimeOffset.Now.Second;
 			System.Console.WriteLine((sendCheckInTime - 20000).ToString() + " > " + lastSendCheckInTime.ToString());
 			this.lastSendCheckInTime = sendCheckInTime;
-			string sendPingData = String.Format("{0},{1}", GeoFencing.latitude, GeoFencing.longitude);
 			System.Console.WriteLine("LANRINIACentralCheckInEnabled");
 
 			// Quote characters are removed from the token in place, so every later request uses
@@ -404,11 +403,9 @@ namespace MelleNix
 		private async Task<bool> SubmitCheckOut(Object sender, EventArgs e)
 		{
 			System.Console.WriteLine("SubmitCheckIn started");
-			double sendCheckInTime = System.DateTimeOffset.Now.Hour * (60.0 * 60.0) + System.DateTimeOffset.Now.Minute * 60.0 + System.DateTimeOffset.Now.Second;
-			System.Console.WriteLine((sendCheckInTime - 20000).ToString() + " > " + lastSendCheckInTime.ToString());
-			this.lastSendCheckOutTime = sendCheckInTime;
-
-			string sendPingData = String.Format("{0},{1}", GeoFencing.latitude, GeoFencing.longitude);
+			double sendCheckOutTime = System.DateTimeOffset.Now.Hour * (60.0 * 60.0) + System.DateTimeOffset.Now.Minute * 60.0 + System.DateTimeOffset.Now.Second;
+			System.Console.WriteLine((sendCheckOutTime - 20000).ToString() + " > " + lastSendCheckInTime.ToString());
+			this.lastSendCheckOutTime = sendCheckOutTime;
 
 			MainPage.main.apiToken = MainPage.main.apiToken.Replace("\"", "");
 			string sUrl = CoreAppData.LANRINIABaseURLCheckIn + "Geo/CheckOut";

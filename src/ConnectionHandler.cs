@@ -169,10 +169,10 @@ public static async Task<HttpResponseMessage> PostAsyncWithAuthentication (objec
                 // InitializeClient does not reset it.
                 sharedClient.DefaultRequestHeaders.Accept.Clear();
                 sharedClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                HttpResponseMessage client = await sharedClient.GetAsync(requestaddress);
+                HttpResponseMessage response = await sharedClient.GetAsync(requestaddress);
                 // The body is returned whatever the status code. "false" is returned only when an
                 // exception is thrown.
-                string data = await client.Content.ReadAsStringAsync();
+                string data = await response.Content.ReadAsStringAsync();
 
                 return data;
  

@@ -111,14 +111,14 @@ namespace MelleNix
 
         private void AddListButton(string title, string icon, int documentIndex)
         {
-            ListIconButton productButton = new ListIconButton();
-            productButton.Icon = icon;
-            productButton.Text = title;
-            productButton.Checkable = false;
+            ListIconButton listButton = new ListIconButton();
+            listButton.Icon = icon;
+            listButton.Text = title;
+            listButton.Checkable = false;
             // documentIndex is passed by value into the closure, so each button keeps its own
             // index.
-            productButton.OnClickCommand = new Command(() => { DocumentSelected(documentIndex, productButton); });
-            DocumentsListView.Children.Add(productButton);
+            listButton.OnClickCommand = new Command(() => { DocumentSelected(documentIndex, listButton); });
+            DocumentsListView.Children.Add(listButton);
 
             HorizontalDivider divider = new HorizontalDivider();
             DocumentsListView.Children.Add(divider);
@@ -152,7 +152,7 @@ namespace MelleNix
             MainPage.main.CheckForUnreadDocuments(this, null);
             MainPage.main.CloseInnerPage(sender, args);
         }
-        private async void DoThing(object sender, EventArgs args)
+        private async void OpenLastDocument(object sender, EventArgs args)
         {
             MainPage.main.OpenPDFView(sender, args);
         }

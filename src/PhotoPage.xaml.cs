@@ -171,13 +171,9 @@ namespace MelleNix
                 if (cameraStatus == PermissionStatus.Granted && storageStatus == PermissionStatus.Granted)
                 {
                 Console.WriteLine("8");
-                DateTime objdate;
-                    String lastday;
-
-                    // objdate is used later for the stamped date. The day is recorded only once the
+                    // today is used later for the stamped date. The day is recorded only once the
                     // photo is uploaded (UploadImage), so a request without a photo comes back.
-                    objdate = DateTime.Today;
-                    lastday = objdate.DayOfYear.ToString();
+                    DateTime today = DateTime.Today;
 
                     if (!CrossMedia.Current.IsCameraAvailable || !CrossMedia.Current.IsTakePhotoSupported)
                     {
@@ -231,23 +227,23 @@ namespace MelleNix
                                 IsAntialias = true
                             })
                             {
-                                string myaddress = objdate.ToShortDateString();
+                                string dateText = today.ToShortDateString();
                                 // Throws KeyNotFoundException if "clubnumber" was never stored.
                                 // The catch below logs it, and the page stays open.
-                                string mystore = Application.Current.Properties["clubnumber"].ToString();
-                                string mystr = "Store: " + mystore + "  " + myaddress;
+                                string storeNumber = Application.Current.Properties["clubnumber"].ToString();
+                                string stampText = "Store: " + storeNumber + "  " + dateText;
 
                                 // Calculate the text size, we need to measure it later to generate the correct rectangle.
                                 SKRect rect = new SKRect();
-                                paint.MeasureText(mystr, ref rect);
+                                paint.MeasureText(stampText, ref rect);
                                 // Adds 20 px of height for padding. For example, 30 px of measured
                                 // text gives a 50 px white band at the bottom.
-                                int texttall = (int)rect.Height + 20;
+                                int bandHeight = (int)rect.Height + 20;
 
 
 
 
-                                using (SKPaint rectwhite = new SKPaint
+                                using (SKPaint whitePaint = new SKPaint
                                 {
                                     Color = new SKColor(255, 255, 255, 255),
                                     Style = SKPaintStyle.Fill
@@ -258,7 +254,7 @@ namespace MelleNix
                                     // Treats the last two arguments as width and height for a band
                                     // along the bottom edge, 40 px wider than the text to leave
                                     // margin on either side of the 10 px text inset.
-                                    canvasrect.DrawRect((float)0, (float)(height - texttall), (float)rect.Width + 40, (float)texttall, rectwhite);
+                                    canvasrect.DrawRect(0, height - bandHeight, rect.Width + 40, bandHeight, whitePaint);
                                 }
 
 
@@ -269,7 +265,7 @@ namespace MelleNix
                                     // The y value is the baseline, which sits 10 px above the
                                     // bottom, inside the band drawn before it. The band must be
                                     // drawn first or it would cover the text.
-                                    canvas.DrawText(mystr, 10.0f, (float)(height-10), paint);
+                                    canvas.DrawText(stampText, 10, height - 10, paint);
 
                                 }
                             }
@@ -280,9 +276,9 @@ namespace MelleNix
                             {
 
                                 // save the data to a stream
-                                using (FileStream streams = new FileStream(newPhotoPath, FileMode.Create, FileAccess.ReadWrite))
+                                using (FileStream fileStream = new FileStream(newPhotoPath, FileMode.Create, FileAccess.ReadWrite))
                                 {
-                                    encoded.SaveTo(streams);
+                                    encoded.SaveTo(fileStream);
                                 }
 
 
@@ -333,7 +329,7 @@ namespace MelleNix
 
             try
             {
-                var filestream = File.ReadAllBytes(newPhotoPath);
+                var imageBytes = File.ReadAllBytes(newPhotoPath);
 
                 // The client is shared through MainPage and built once. BaseAddress is set only
                 // here, and the absolute url passed to PostAsync decides where the request goes.
@@ -365,12 +361,12 @@ namespace MelleNix
                 MainPage.main.sharedClient.DefaultRequestHeaders.Accept.Clear();
                 MainPage.main.sharedClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("multipart/form-data"));
 
-                var fileContent = new MultipartFormDataContent();
-                var postform = new ByteArrayContent(filestream);
+                var formContent = new MultipartFormDataContent();
+                var imageContent = new ByteArrayContent(imageBytes);
                 var typeForm = new StringContent(typeName);
 
-                fileContent.Add(postform, "ImageFile", "filename.jpg");
-                fileContent.Add(typeForm, "Name");
+                formContent.Add(imageContent, "ImageFile", "filename.jpg");
+                formContent.Add(typeForm, "Name");
                 
                 // A 10-second fallback closes the view while the photo page is still open, so the page
                 // doesn't stay stuck if the post is slow. Returning false makes it run once.
@@ -387,7 +383,7 @@ namespace MelleNix
 
                     // Any non-200 status, including other 2xx codes, is treated as a failure and
                     // logged.
-                    var result = await MainPage.main.sharedClient.PostAsync(url, fileContent);
+                    var result = await MainPage.main.sharedClient.PostAsync(url, formContent);
                     var resulttext = result.Content.ReadAsStringAsync().Result;
                     if (result.StatusCode == System.Net.HttpStatusCode.OK)
                     {
@@ -450,11 +446,11 @@ namespace MelleNix
             if (MainPage.main.remoteData.allowAllPhotosToBeCancelled == true || MainPage.main.remoteData.requestTakePhoto == "Back"
             || MainPage.main.remoteData.requestTakePhoto == "Displays" || MainPage.main.remoteData.requestTakePhoto == "Podium")
             {
-                DateTime objdate;
+                DateTime today;
                 String lastday;
 
-                objdate = DateTime.Today;
-                lastday = objdate.DayOfYear.ToString();
+                today = DateTime.Today;
+                lastday = today.DayOfYear.ToString();
                 // Save this to properties, this will override.
                 Application.Current.Properties["lastPhotoTakenDay"] = lastday;
                 await Application.Current.SavePropertiesAsync();

@@ -54,12 +54,12 @@ namespace MelleNix
         /// <summary>
         /// Items added here get no icon and a default background colour.
         /// </summary>
-        public void AddProduct(string username, int userid)
+        public void AddProduct(string productString, int productId)
         {
             Products.Add(new ProductSelectionModel
             {
-                ProductId = userid,
-                ProductString = username
+                ProductId = productId,
+                ProductString = productString
             });
         }
         /// <summary>

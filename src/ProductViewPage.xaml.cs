@@ -45,14 +45,12 @@ namespace MelleNix
 
         async void CreateProductListFromServer() {
 
-            var xInstance = new XMLForms();
-            var clubnum = Application.Current.Properties["clubnumber"].ToString();
+            var xmlForms = new XMLForms();
+            var clubNumber = Application.Current.Properties["clubnumber"].ToString();
 
-            var productList = new ProductData();
+            var productData = await xmlForms.GetClubDetails(clubNumber);
 
-            productList = await xInstance.GetClubDetails(clubnum);
-
-            if(productList.specialistLabels != "") {
+            if(productData.specialistLabels != "") {
                 ProductListingDisabledOverlay.IsVisible = false;
                 StandInProducts.IsVisible = false;
                 TabsParent.IsVisible = true;
@@ -60,12 +58,12 @@ namespace MelleNix
                 var delims = new string[] {","};
                 var delims2 = new string[] {"/x/"};
 
-                SpecialistLabels = productList.specialistLabels.Split(delims, StringSplitOptions.None);
-                ProductTitles = productList.productTitles.Split(delims, StringSplitOptions.None);
+                SpecialistLabels = productData.specialistLabels.Split(delims, StringSplitOptions.None);
+                ProductTitles = productData.productTitles.Split(delims, StringSplitOptions.None);
                 // Details are split on "/x/" rather than a comma, so detail text may contain
                 // commas. The other three lists must not, or their indexes shift out of line.
-                ProductDetails = productList.productDetails.Split(delims2, StringSplitOptions.None);
-                ProductLinks = productList.productLinks.Split(delims, StringSplitOptions.None);
+                ProductDetails = productData.productDetails.Split(delims2, StringSplitOptions.None);
+                ProductLinks = productData.productLinks.Split(delims, StringSplitOptions.None);
             
                 Device.StartTimer(TimeSpan.FromMilliseconds(5), () => {
                     // On the first tick the first label becomes the current heading, which stops

@@ -43,9 +43,9 @@ namespace MelleNix
         /// </summary>
         public async void SetCachedProductList(object sender, EventArgs args)
         {
-            var nf = new XMLForms();
+            var xmlForms = new XMLForms();
             String clubNumber = Application.Current.Properties["clubnumber"].ToString();
-            String response = await nf.GetClubProductsResponse(sender, args, clubNumber);
+            String response = await xmlForms.GetClubProductsResponse(sender, args, clubNumber);
             Console.WriteLine("(From RenovationProducts) " + response);
             // An empty response keeps the previous cache. A JSON "null" body would make
             // AllClubProducts null and throw on Count.

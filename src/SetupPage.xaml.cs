@@ -70,8 +70,8 @@ namespace MelleNix
                 NameField.Keyboard = keyboard;
                 CompanyField.Keyboard = keyboard;
 
-                Keyboard keyboard1 = Keyboard.Create(KeyboardFlags.None);
-                UsernameField.Keyboard = keyboard1;
+                Keyboard usernameKeyboard = Keyboard.Create(KeyboardFlags.None);
+                UsernameField.Keyboard = usernameKeyboard;
 
                 System.Console.WriteLine("***SetupPage 3");
 
@@ -81,7 +81,6 @@ namespace MelleNix
                 for (int n = 0; n < clubsArray.Length; n++)
                 {
                     String[] info = clubsArray[n].Split(',')[1].Split('#');
-                    String number = info[0];
                     String state = new string(info[0].Where(c => !Char.IsWhiteSpace(c)).ToArray());
                     clubNumbersArray[n] = info[1];
                     clubStatesArray[n] = state;
@@ -138,40 +137,38 @@ namespace MelleNix
         {
             // Both the log-in and the name step add the states, so the list is emptied first.
             LeadsProductListView.Children.Clear();
-            int count = 0;
             foreach (String state in statesArray)
             {
                 AddListButtonState(state, "whitespacer.jpg");
-                count++;
             }
         }
 
         async void AddListButtonState(String title, String icon)
         {
-            ListIconButton productButton = new ListIconButton();
-            productButton.Icon = icon;
-            productButton.Text = title;
+            ListIconButton stateButton = new ListIconButton();
+            stateButton.Icon = icon;
+            stateButton.Text = title;
             Command OpenCommand = new Command(() =>
             {
-                ListItemSelectedState(title, productButton);
+                ListItemSelectedState(title, stateButton);
             });
-            productButton.OnClickCommand = OpenCommand;
-            LeadsProductListView.Children.Add(productButton);
+            stateButton.OnClickCommand = OpenCommand;
+            LeadsProductListView.Children.Add(stateButton);
             HorizontalDivider divider = new HorizontalDivider();
             LeadsProductListView.Children.Add(divider);
         }
 
         async void AddListButtonClub(String title, int id, String icon)
         {
-            ListIconButton productButton = new ListIconButton();
-            productButton.Icon = icon;
-            productButton.Text = title;
+            ListIconButton clubButton = new ListIconButton();
+            clubButton.Icon = icon;
+            clubButton.Text = title;
             Command OpenCommand = new Command(() =>
             {
-                ListItemSelectedClub(title, id, productButton);
+                ListItemSelectedClub(title, id, clubButton);
             });
-            productButton.OnClickCommand = OpenCommand;
-            ClubsListView.Children.Add(productButton);
+            clubButton.OnClickCommand = OpenCommand;
+            ClubsListView.Children.Add(clubButton);
             HorizontalDivider divider = new HorizontalDivider();
             ClubsListView.Children.Add(divider);
         }
@@ -410,11 +407,11 @@ namespace MelleNix
 
             Device.StartTimer(TimeSpan.FromMilliseconds(5), () =>
              {
-                 double start = SubmitLoginLoadingCircle.Rotation;
-                 start += 6;
-                 if (start > 360)
-                     start -= 360;
-                 SubmitLoginLoadingCircle.Rotation = start;
+                 double rotation = SubmitLoginLoadingCircle.Rotation;
+                 rotation += 6;
+                 if (rotation > 360)
+                     rotation -= 360;
+                 SubmitLoginLoadingCircle.Rotation = rotation;
                  return LoginOverlay.IsVisible;
              });
 
@@ -652,11 +649,11 @@ namespace MelleNix
             {
                 Device.StartTimer(TimeSpan.FromMilliseconds(15), () =>
                 {
-                    double start = CheckInButtonLoadingCircle.Rotation;
-                    start += 12;
-                    if (start > 360)
-                        start -= 360;
-                    CheckInButtonLoadingCircle.Rotation = start;
+                    double rotation = CheckInButtonLoadingCircle.Rotation;
+                    rotation += 12;
+                    if (rotation > 360)
+                        rotation -= 360;
+                    CheckInButtonLoadingCircle.Rotation = rotation;
                     if (checkInLoadingCircleStatus == 0)
                     {
                         CheckInButtonLoadingCircle.IsVisible = false;

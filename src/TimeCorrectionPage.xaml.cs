@@ -33,7 +33,7 @@ namespace MelleNix
             int hours = timePicker.Time.Hours;
             int minutes = timePicker.Time.Minutes;
 
-            string args2 = "type=start&user=" + Application.Current.Properties["userid"].ToString()
+            string requestContent = "type=start&user=" + Application.Current.Properties["userid"].ToString()
                 + "&username=" + Uri.EscapeDataString(Application.Current.Properties["username"].ToString())
                 + "&clubnumber=" + Application.Current.Properties["clubnumber"].ToString()
                 + "&appversion=" + MainPage.main.appVersion
@@ -42,7 +42,7 @@ namespace MelleNix
                 + "&checkinid=" + Application.Current.Properties["lastCheckInID"].ToString() + "&token=" + MainPage.main.apiToken;
 
             // No response (no connection) is a failure that is not a 400, so the mail is sent.
-            HttpResponseMessage response = await ConnectionHandler.PostAsync(this, null, "https://www.reports-portal.example/reports/geoappcorrectionsubmit.php", args2)
+            HttpResponseMessage response = await ConnectionHandler.PostAsync(this, null, "https://www.reports-portal.example/reports/geoappcorrectionsubmit.php", requestContent)
                 ?? new HttpResponseMessage(System.Net.HttpStatusCode.ServiceUnavailable) { Content = new StringContent("") };
             // The body is read before the status check so it can go into the debug log and, for a
             // 400, into the alert.
