@@ -273,8 +273,7 @@ namespace MelleNix
                 case "Window Coverings":
                     return "producticonwindowtreatments.png";
 
-                // Any unlisted name, including "Basement Remodeling", "Painting"'s neighbours not
-                // listed and "Interior Doors"-like misses, gets the windows icon.
+                // Any unlisted name, such as "Basement Remodeling", gets the windows icon.
                 default:
                     return "producticonwindows.png";
             }
