@@ -18,7 +18,8 @@ namespace MelleNix
             InitializeComponent();
             ParentStackLayout.HeightRequest = MainPage.screenHeight * 0.85;
             ParentStackLayout.WidthRequest = MainPage.screenWidth;
-            string text = "Logs for " + Application.Current.Properties["loginusername" + MainPage.main.currentUserIndex.ToString()].ToString() + "\n";
+            string loginName = Application.Current.Properties.TryGetValue("loginusername" + MainPage.main.currentUserIndex.ToString(), out object login) ? login.ToString() : "";
+            string text = "Logs for " + loginName + "\n";
             if (Application.Current.Properties.ContainsKey("User" + MainPage.main.currentUserIndex.ToString() + "currentGeofencingLogID"))
             {
                 // Log entries are stored under per-user keys numbered up to this ID; the newest is
@@ -44,7 +45,7 @@ namespace MelleNix
             }
             else
             {
-                GeofencingLog.Text = "Nothing has been logged yet for " + Application.Current.Properties["loginusername" + MainPage.main.currentUserIndex.ToString()].ToString();
+                GeofencingLog.Text = "Nothing has been logged yet for " + loginName;
             }
         }
         

@@ -36,6 +36,12 @@ namespace MelleNix.Tests
             Phone.Tap("Done");
             Assert.Equal(MainPage.PageType.None, MainPage.main.currentInnerPageType);
             Assert.Equal(0, MainPage.goToPage);
+            // A phone set up without a login has no login name: the log still opens.
+            Properties.Remove("loginusername0");
+            Phone.Tap("Settings");
+            Phone.Tap("View log");
+            Assert.True(Phone.WaitForText("label GeofencingLog: Nothing has been logged yet for " + System.Environment.NewLine));
+            Assert.Equal(MainPage.PageType.CheckinLog, MainPage.main.currentInnerPageType);
         }
 
         [Fact]
