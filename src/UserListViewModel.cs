@@ -30,8 +30,9 @@ namespace MelleNix
             for (int i = 0; i < maxUserIndex; i++)
             {
                 string username = Application.Current.Properties.TryGetValue("loginusername" + i.ToString(), out object name) ? name.ToString() : "";
-                // An empty or missing username (a setup without a login) marks a freed slot. It is skipped, but the slot index is kept
+                // An empty username marks a freed slot. It is skipped, but the slot index is kept
                 // as UserId, so ids can have gaps.
+                // A missing username (a setup without a login) reads as empty.
                 if (username != "")
                 {
                     Users.Add(new UserSelectionModel()
